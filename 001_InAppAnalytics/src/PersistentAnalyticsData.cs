@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace InAppAnalytics
+namespace Nokia.InAppAnalytics
 {
     /// <summary>
     /// Member names form the stored contract, so renaming one, such as CDBExprirationTime, drops

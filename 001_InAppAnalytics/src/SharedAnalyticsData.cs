@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace InAppAnalytics
+namespace Nokia.InAppAnalytics
 {
     [DataContract]
     internal class SharedAnalyticsData
