@@ -90,11 +90,13 @@ namespace Tests
             manager.SaveSettings("LibraryTests.Flag", false);
             Assert.False(manager.ReadSettings<bool>("LibraryTests.Flag"));
 
-            string text;
-            Assert.False(manager.TryReadSettings("LibraryTests.Flag", out text));
+            string text = "kept";
+            Assert.False(manager.TryReadSettings("LibraryTests.Flag", ref text));
+            Assert.Equal("kept", text);
             manager.DeleteSettings("LibraryTests.Flag");
-            bool flag;
-            Assert.False(manager.TryReadSettings("LibraryTests.Flag", out flag));
+            bool flag = true;
+            Assert.False(manager.TryReadSettings("LibraryTests.Flag", ref flag));
+            Assert.True(flag);
             Assert.Throws<IsolatedStorageException>(() => manager.ReadSettings<bool>("LibraryTests.Flag"));
             Assert.Throws<ArgumentNullException>(() => manager.SaveSettings(" ", 1));
         }

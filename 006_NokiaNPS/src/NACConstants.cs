@@ -1,4 +1,5 @@
 using System;
+using Nokia.Media.Video.PhoneAppUtils;
 
 namespace Nokia.NPS {
     public static class NACConstants {
@@ -13,7 +14,7 @@ namespace Nokia.NPS {
         public const string EVENT_NAME = "NPS_Data";
 
         // Customer properties
-        public static string APPLICATION_VERSION = MPG.Version();
+        public static string APPLICATION_VERSION = AppManifestReader.Version();
         /// <summary>
         /// These strings are the property names each value is stored under. Renaming a value
         /// changes that key, not just the constant.

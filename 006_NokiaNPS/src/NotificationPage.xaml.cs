@@ -7,8 +7,6 @@ using Microsoft.Phone.Controls;
 using Microsoft.Phone.Info;
 using Microsoft.Phone.Shell;
 using Nokia.NPS.L10n.Resx;
-using Nokia.NPS.WebService;
-using Windows.Networking.Connectivity;
 using Nokia.NPS.Utils;
 
 namespace Nokia.NPS {

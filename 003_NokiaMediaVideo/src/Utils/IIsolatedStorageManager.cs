@@ -15,9 +15,9 @@ namespace Nokia.Media.Video.Utils
         /// Key for the data. Key cannot be null or empty. It is also not 
         /// case insensitive.
         /// </param>
-        /// <param name="output">Out parameter to the read data</param>
+        /// <param name="output">The read data; left as it was when the read fails</param>
         /// <returns>True if read is successful. False otherwise</returns>
-        bool TryReadSettings<T>(string key, out T output);
+        bool TryReadSettings<T>(string key, ref T output);
 
         /// <summary>
         /// Reads the data from the isolated storage with the given key

@@ -45,10 +45,9 @@ namespace Nokia.Media.Video.Utils
         }
 
 
-        public bool TryReadSettings<T>(string key, out T output)
+        public bool TryReadSettings<T>(string key, ref T output)
         {
-            // Output stays default(T) whenever false is returned.
-            output = default(T);
+            // Output keeps the caller's value whenever false is returned.
             try
             {
                 output = ReadSettings<T>(key);

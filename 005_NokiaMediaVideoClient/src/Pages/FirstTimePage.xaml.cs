@@ -6,7 +6,6 @@ using Microsoft.Phone.Controls;
 using Nokia.Media.Video.PhoneAppUtils;
 using Nokia.Media.Video.Utils;
 using Nokia.Media.VideoClient.Controls;
-using Nokia.Media.VideoClient.Logic.API;
 using Nokia.Media.VideoClient.ViewModels;
 
 namespace Nokia.Media.VideoClient.Pages

@@ -106,7 +106,7 @@ namespace Nokia.Media.VideoClient.Pages
         {
             OptionalUpdateSettings settings = null;
 
-            if (isoManager.TryReadSettings("OptionalUpdateSetting", out settings))
+            if (isoManager.TryReadSettings("OptionalUpdateSetting", ref settings))
             {
                 var prevOptionalVersion = new Version(settings.Version);
 

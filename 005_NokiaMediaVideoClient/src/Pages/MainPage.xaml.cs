@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Input;
 using Microsoft.Phone.Controls;
-using Nokia.Media.Video.Metering;
 using Nokia.Media.Video.MediaApi;
 using Nokia.Media.Video.MediaApi.Objects;
 using Nokia.Media.Video.PhoneAppUtils;

@@ -5,18 +5,14 @@ using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Nokia.Media.Video.MediaApi.Objects;
 using Nokia.Media.VideoClient.Common;
-using Nokia.Media.VideoClient.Common.Helpers;
-using Nokia.Media.VideoClient.Common.Nfc;
 using Nokia.Media.VideoClient.Controls;
 using Nokia.Media.VideoClient.Effects.Tilt;
 using Nokia.Media.VideoClient.Extensions;
-using Nokia.Media.VideoClient.Objects.Events;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
 using Nokia.Media.VideoClient.ViewModels;
-using Nokia.Media.VideoClient.Logic.API;
 using Nokia.Media.VideoClient.Resources.Localization;
 
 namespace Nokia.Media.VideoClient.Pages

@@ -16,7 +16,7 @@ using System.Collections.Generic;
 using VideoClient = Nokia.Media.VideoClient;
 
 // Aliases
-using Resources = Nokia.Media.VideoClient.Resources.Localization;
+using Localization = Nokia.Media.VideoClient.Resources.Localization;
 
 namespace Nokia.Media.VideoClient.Pages
 {
@@ -150,7 +150,7 @@ namespace Nokia.Media.VideoClient.Pages
 
             // localized strings app bar 
             ApplicationBarIconButton searchIconApplicationBarButton = new ApplicationBarIconButton(new Uri("/Images/Icons/appbar.feature.search.rest.png", UriKind.Relative));
-            searchIconApplicationBarButton.Text = Resources.ClientResources.MainPageAppBarSearchLabel;
+            searchIconApplicationBarButton.Text = Localization.ClientResources.MainPageAppBarSearchLabel;
             searchIconApplicationBarButton.Click += SearchButtonClick;
             ApplicationBar.Buttons.Add(searchIconApplicationBarButton);
         }

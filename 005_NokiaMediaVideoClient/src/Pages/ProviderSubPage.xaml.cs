@@ -10,10 +10,8 @@ using Nokia.Media.Video.MediaApi.Objects;
 using Nokia.Media.VideoClient.Common;
 using Nokia.Media.VideoClient.Controls;
 using Nokia.Media.VideoClient.Extensions;
-using Nokia.Media.VideoClient.Objects.Events;
 using Nokia.Media.VideoClient.ViewModels;
-using Nokia.Media.VideoClient.Logic.API;
-using Nokia.Media.VideoClient.Helpers;
+using System.Web;
 using Nokia.Media.Video.Utils;
 
 namespace Nokia.Media.VideoClient.Pages

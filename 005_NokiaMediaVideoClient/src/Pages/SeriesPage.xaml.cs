@@ -90,7 +90,7 @@ namespace Nokia.Media.VideoClient.Pages
                         Logger.WriteToLogger("Series view Productions list-> Selected for playing: " +
                                     pe.EntityId + ", " + pe.Name);
 
-                        AnalyticsInstance analytics = GetAnalytics();
+                        TvvAnalytics analytics = GetAnalytics();
                         analytics.MediaOpenSourceScreen = "seriesScreen";
                         
                         ViewModelBase viewModelBase = ViewModel as ViewModelBase;

@@ -1,7 +1,6 @@
 namespace Nokia.Media.VideoClient.Pages
 {
     using System.Windows.Navigation;
-    using Nokia.Media.Video.Utils.Analytics;
     using Nokia.Media.VideoClient.ViewModels;
 
     /// <summary>

@@ -336,10 +336,10 @@ namespace Nokia.Media.VideoClient.ViewModels
 
         public void CheckOptionalUpdate()
         {
-            OptionalUpdateSettings optionalUpdateSettings;
-            // The return value is ignored; a missing setting leaves the out value null, which
+            OptionalUpdateSettings optionalUpdateSettings = null;
+            // The return value is ignored; a missing setting leaves the value null, which
             // GetUpdateAvailable treats as no update.
-            this.IsolatedStorageManager.TryReadSettings("OptionalUpdateSetting", out optionalUpdateSettings);
+            this.IsolatedStorageManager.TryReadSettings("OptionalUpdateSetting", ref optionalUpdateSettings);
             this.OptionalUpdateAvailable = this.GetUpdateAvailable(optionalUpdateSettings);
         }
 

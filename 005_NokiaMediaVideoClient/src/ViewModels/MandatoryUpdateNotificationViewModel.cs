@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Microsoft.Phone.Tasks;
 using Nokia.Media.Video.Versioning;
-using Nokia.Media.Video.Versioning.Communication;
 using Nokia.Media.Video.Versioning.Mixins;
-using Nokia.Media.Video.Versioning.ViewModels;
 using Nokia.Media.VideoClient.Resources.Localization;
 using Nokia.Media.VideoClient.ViewModels.Commands;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using Nokia.Media.VideoClient.Common;
 using Nokia.Media.VideoClient.Models;
 using Nokia.Media.VideoClient.Resources.Localization;
-using Nokia.Media.VideoClient.RotatorClasses;
 using Nokia.Media.VideoClient.Models.PaginatedLists;
 using Nokia.Media.Video.MediaApi;
 using Nokia.Media.Video.MediaApi.Objects;

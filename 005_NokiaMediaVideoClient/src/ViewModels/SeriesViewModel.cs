@@ -3,7 +3,6 @@ namespace Nokia.Media.VideoClient.ViewModels
     using System;
     using System.Collections.Generic;
     using Nokia.Media.Video.MediaApi;
-    using Nokia.Media.Video.MediaApi.Exceptions;
     using Nokia.Media.Video.MediaApi.Objects;
     using Nokia.Media.VideoClient.Common;
     using Nokia.Media.VideoClient.Models;

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Windows;
+using System.Windows.Media;
 
 
 namespace Nokia.Media.VideoClient.Common.SmoothStreaming

@@ -1,0 +1,66 @@
+// Stand-in for Silverlight's simple controls in System.Windows.Controls: Button,
+// HyperlinkButton, CheckBox, Slider, TextBlock, TextBox, Image and ScrollViewer (values stored,
+// nothing drawn).
+using System.Windows.Controls.Primitives;
+using System.Windows.Media;
+
+namespace System.Windows.Controls
+{
+    public class Button : ButtonBase
+    {
+    }
+
+    public class HyperlinkButton : ButtonBase
+    {
+    }
+
+    public class CheckBox : ToggleButton
+    {
+    }
+
+    public class Slider : RangeBase
+    {
+    }
+
+    public sealed class TextBlock : FrameworkElement
+    {
+        public TextBlock()
+        {
+            Text = string.Empty;
+        }
+
+        public string Text { get; set; }
+
+        public TextWrapping TextWrapping { get; set; }
+
+        public TextTrimming TextTrimming { get; set; }
+    }
+
+    public class TextBox : Control
+    {
+        public TextBox()
+        {
+            Text = string.Empty;
+        }
+
+        public string Text { get; set; }
+    }
+
+    public sealed class Image : FrameworkElement
+    {
+        public ImageSource Source { get; set; }
+
+        public Stretch Stretch { get; set; }
+    }
+
+    public sealed class ScrollViewer : ContentControl
+    {
+        public double VerticalOffset { get; private set; }
+
+        // No layout, so the offset is only kept (not limited by the content's height).
+        public void ScrollToVerticalOffset(double offset)
+        {
+            VerticalOffset = Math.Max(0, offset);
+        }
+    }
+}

@@ -1,0 +1,80 @@
+// Stand-in for Silverlight's System.Windows.FrameworkElement: DataContext (a dependency property
+// inherited down the element tree), names, size, style and the Loaded event.
+using System.Collections.Generic;
+using System.Windows.Markup;
+
+namespace System.Windows
+{
+    public abstract class FrameworkElement : UIElement
+    {
+        internal static readonly DependencyProperty DataContextProperty =
+            DependencyProperty.RegisterInherited("DataContext", typeof(object));
+
+        // The name scope this element roots (the root of a loaded .xaml): x:Name -> element.
+        private Dictionary<string, object> names;
+
+        protected FrameworkElement()
+        {
+            Width = double.NaN;
+            Resources = new ResourceDictionary();
+        }
+
+        internal override DependencyObject InheritanceParent
+        {
+            get { return Parent; }
+        }
+
+        public object DataContext
+        {
+            get { return GetValue(DataContextProperty); }
+            set { SetValue(DataContextProperty, value); }
+        }
+
+        public string Name { get; set; }
+
+        public double Width { get; set; }
+
+        // No layout: an element is as wide as it is told to be, or 0.
+        public double ActualWidth
+        {
+            get { return double.IsNaN(Width) ? 0 : Width; }
+        }
+
+        public Thickness Margin { get; set; }
+
+        public HorizontalAlignment HorizontalAlignment { get; set; }
+
+        public VerticalAlignment VerticalAlignment { get; set; }
+
+        public FlowDirection FlowDirection { get; set; }
+
+        public XmlLanguage Language { get; set; }
+
+        public Style Style { get; set; }
+
+        public ResourceDictionary Resources { get; set; }
+
+        public event RoutedEventHandler Loaded;
+
+        // Looks the name up in the name scope of the nearest element (this or above) that has one.
+        public object FindName(string name)
+        {
+            for (UIElement element = this; element != null; element = element.Parent)
+            {
+                FrameworkElement scoped = element as FrameworkElement;
+                if (scoped != null && scoped.names != null)
+                {
+                    object found;
+                    return scoped.names.TryGetValue(name, out found) ? found : null;
+                }
+            }
+            return null;
+        }
+
+        internal void RegisterName(string name, object scopedElement)
+        {
+            if (names == null) names = new Dictionary<string, object>();
+            names.Add(name, scopedElement);
+        }
+    }
+}
