@@ -52,7 +52,16 @@ namespace System.Windows
 
         public void Terminate()
         {
-            throw new NotImplementedException("Application.Terminate: the stand-in has no running app to end yet.");
+            Threading.Dispatcher.EndApp(null);
+        }
+
+        // True when a handler marked the exception handled.
+        internal bool RaiseUnhandledException(Exception error)
+        {
+            var args = new ApplicationUnhandledExceptionEventArgs { ExceptionObject = error };
+            EventHandler<ApplicationUnhandledExceptionEventArgs> handler = UnhandledException;
+            if (handler != null) handler(this, args);
+            return args.Handled;
         }
 
         // The phone's theme resources (dark theme) that the app's XAML and code look up by key.
@@ -68,5 +77,8 @@ namespace System.Windows
 
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
+        public Exception ExceptionObject { get; set; }
+
+        public bool Handled { get; set; }
     }
 }
