@@ -44,10 +44,13 @@ namespace System.Windows
             return new StreamResourceInfo(File.OpenRead(path));
         }
 
-        // Builds the element tree of a .xaml (called by the generated InitializeComponent).
+        // Builds the element tree of a .xaml on the component (called by the generated
+        // InitializeComponent); System/Windows/Markup/XamlLoader.cs does it.
         public static void LoadComponent(object component, Uri resourceLocator)
         {
-            throw new NotImplementedException("Application.LoadComponent: the XAML loader is not written yet.");
+            if (component == null) throw new ArgumentNullException("component");
+            if (resourceLocator == null) throw new ArgumentNullException("resourceLocator");
+            Markup.XamlLoader.Load(component, resourceLocator);
         }
 
         public void Terminate()

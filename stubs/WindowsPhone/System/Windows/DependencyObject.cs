@@ -1,5 +1,6 @@
 // Stand-in for Silverlight's System.Windows.DependencyObject: a store of dependency property
 // values per object; an unset property reads its default, or the parent's value if it inherits.
+// A real change also tells the XAML loader's bindings (ValueChanged).
 using System.Collections.Generic;
 using System.Windows.Threading;
 
@@ -19,6 +20,9 @@ namespace System.Windows
         {
             get { return null; }
         }
+
+        // Raised after a real change of a property set on this object (bindings listen to it).
+        internal event Action<DependencyProperty> ValueChanged;
 
         public object GetValue(DependencyProperty dp)
         {
@@ -49,7 +53,19 @@ namespace System.Windows
                 {
                     dp.Metadata.PropertyChangedCallback(this, e);
                 }
+                OnValueChanged(dp);
             }
+        }
+
+        internal bool HasLocalValue(DependencyProperty dp)
+        {
+            return values.ContainsKey(dp);
+        }
+
+        internal virtual void OnValueChanged(DependencyProperty dp)
+        {
+            Action<DependencyProperty> handler = ValueChanged;
+            if (handler != null) handler(dp);
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for Silverlight's System.Windows.FrameworkElement: DataContext (a dependency property
-// inherited down the element tree), names, size, style and the Loaded event.
+// inherited down the element tree, whose changes reach the bindings below), names, size, style
+// and the Loaded event.
 using System.Collections.Generic;
 using System.Windows.Markup;
 
@@ -56,6 +57,10 @@ namespace System.Windows
 
         public event RoutedEventHandler Loaded;
 
+        // Raised when the DataContext this element reads changes: set here, set on an ancestor,
+        // or the element moved into another tree (the XAML loader's bindings listen to it).
+        internal event EventHandler DataContextChanged;
+
         // Looks the name up in the name scope of the nearest element (this or above) that has one.
         public object FindName(string name)
         {
@@ -75,6 +80,28 @@ namespace System.Windows
         {
             if (names == null) names = new Dictionary<string, object>();
             names.Add(name, scopedElement);
+        }
+
+        // Tells the element and the elements below it that read their DataContext from above.
+        internal static void NotifyDataContextChanged(UIElement element, bool fromAbove)
+        {
+            FrameworkElement framework = element as FrameworkElement;
+            if (framework != null)
+            {
+                if (fromAbove && framework.HasLocalValue(DataContextProperty)) return;
+                EventHandler handler = framework.DataContextChanged;
+                if (handler != null) handler(framework, EventArgs.Empty);
+            }
+            foreach (UIElement child in new List<UIElement>(element.ChildElements))
+            {
+                NotifyDataContextChanged(child, true);
+            }
+        }
+
+        internal override void OnValueChanged(DependencyProperty dp)
+        {
+            if (dp == DataContextProperty) NotifyDataContextChanged(this, false);
+            base.OnValueChanged(dp);
         }
     }
 }

@@ -34,6 +34,7 @@ namespace System.Windows
     public enum GridUnitType
     {
         Auto,
+        Pixel,
         Star
     }
 

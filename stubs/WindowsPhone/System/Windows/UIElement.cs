@@ -70,13 +70,22 @@ namespace System.Windows
             if (handler != null) handler(this, new RoutedEventArgs { OriginalSource = this });
         }
 
-        // Keeps the parent links when a child is replaced in this element's content.
+        // Keeps the parent links when a child is replaced in this element's content; the moved
+        // elements may now read another DataContext.
         internal void ReplaceChild(object oldChild, object newChild)
         {
             UIElement old = oldChild as UIElement;
-            if (old != null && old.Parent == this) old.Parent = null;
+            if (old != null && old.Parent == this)
+            {
+                old.Parent = null;
+                FrameworkElement.NotifyDataContextChanged(old, true);
+            }
             UIElement child = newChild as UIElement;
-            if (child != null) child.Parent = this;
+            if (child != null)
+            {
+                child.Parent = this;
+                FrameworkElement.NotifyDataContextChanged(child, true);
+            }
         }
 
         private static UIElement Root(UIElement element)

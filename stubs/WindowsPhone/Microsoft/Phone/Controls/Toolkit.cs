@@ -1,6 +1,7 @@
 // Stand-in for the Windows Phone toolkit's Microsoft.Phone.Controls.PerformanceProgressBar,
-// ToggleSwitch, TransitionService and NavigationInTransition. Every element has its own
-// navigation-in transition; the frame ends it (EndTransition) when it shows the page.
+// ToggleSwitch (IsChecked a dependency property), TransitionService and NavigationInTransition.
+// Every element has its own navigation-in transition; the frame ends it (EndTransition) when it
+// shows the page.
 using System.Windows;
 using System.Windows.Controls;
 
@@ -13,6 +14,15 @@ namespace Microsoft.Phone.Controls
 
     public class ToggleSwitch : ContentControl
     {
+        // A dependency property so that a two-way binding sees it change.
+        private static readonly DependencyProperty IsCheckedProperty =
+            DependencyProperty.Register("IsChecked", typeof(bool?), typeof(ToggleSwitch), null);
+
+        public bool? IsChecked
+        {
+            get { return (bool?)GetValue(IsCheckedProperty); }
+            set { SetValue(IsCheckedProperty, value); }
+        }
     }
 
     public static class TransitionService

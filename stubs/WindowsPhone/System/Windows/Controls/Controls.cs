@@ -1,6 +1,6 @@
 // Stand-in for Silverlight's simple controls in System.Windows.Controls: Button,
-// HyperlinkButton, CheckBox, Slider, TextBlock, TextBox, Image and ScrollViewer (values stored,
-// nothing drawn).
+// HyperlinkButton, CheckBox, Slider, TextBlock, TextBox (Text a dependency property), Image and
+// ScrollViewer (values stored, nothing drawn).
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 
@@ -38,12 +38,20 @@ namespace System.Windows.Controls
 
     public class TextBox : Control
     {
+        // A dependency property so that a two-way binding sees it change.
+        private static readonly DependencyProperty TextProperty =
+            DependencyProperty.Register("Text", typeof(string), typeof(TextBox), null);
+
         public TextBox()
         {
             Text = string.Empty;
         }
 
-        public string Text { get; set; }
+        public string Text
+        {
+            get { return (string)GetValue(TextProperty); }
+            set { SetValue(TextProperty, value); }
+        }
     }
 
     public sealed class Image : FrameworkElement

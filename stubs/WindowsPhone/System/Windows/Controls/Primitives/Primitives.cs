@@ -1,5 +1,5 @@
-// Stand-in for Silverlight's System.Windows.Controls.Primitives.ButtonBase, ToggleButton and
-// RangeBase.
+// Stand-in for Silverlight's System.Windows.Controls.Primitives.ButtonBase, ToggleButton (IsChecked
+// a dependency property) and RangeBase.
 using System.Windows.Input;
 
 namespace System.Windows.Controls.Primitives
@@ -13,7 +13,15 @@ namespace System.Windows.Controls.Primitives
 
     public class ToggleButton : ButtonBase
     {
-        public bool? IsChecked { get; set; }
+        // A dependency property so that a two-way binding sees it change.
+        private static readonly DependencyProperty IsCheckedProperty =
+            DependencyProperty.Register("IsChecked", typeof(bool?), typeof(ToggleButton), null);
+
+        public bool? IsChecked
+        {
+            get { return (bool?)GetValue(IsCheckedProperty); }
+            set { SetValue(IsCheckedProperty, value); }
+        }
     }
 
     public abstract class RangeBase : Control
