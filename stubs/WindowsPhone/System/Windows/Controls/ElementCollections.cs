@@ -1,5 +1,6 @@
 // Stand-in for Silverlight's System.Windows.Controls.UIElementCollection (Panel.Children) and
 // ItemCollection (ItemsControl.Items): lists that keep their elements' parent links.
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
 namespace System.Windows.Controls
@@ -43,6 +44,13 @@ namespace System.Windows.Controls
         private readonly UIElement owner;
 
         internal ItemCollection(UIElement owner)
+        {
+            this.owner = owner;
+        }
+
+        // The items of an ItemsSource: data, read through the view.
+        internal ItemCollection(UIElement owner, IList<object> view)
+            : base(view)
         {
             this.owner = owner;
         }
