@@ -71,6 +71,17 @@ namespace System.Windows
             return null;
         }
 
+        // Raises Loaded on the element, then on the elements it holds (the frame, showing a page).
+        internal static void RaiseLoaded(UIElement element)
+        {
+            FrameworkElement framework = element as FrameworkElement;
+            if (framework != null && framework.Loaded != null)
+            {
+                framework.Loaded(framework, new RoutedEventArgs { OriginalSource = framework });
+            }
+            foreach (UIElement child in new List<UIElement>(element.ChildElements)) RaiseLoaded(child);
+        }
+
         internal void RegisterName(string name, object scopedElement)
         {
             if (names == null) names = new Dictionary<string, object>();

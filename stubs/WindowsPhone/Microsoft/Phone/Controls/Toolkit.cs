@@ -39,5 +39,11 @@ namespace Microsoft.Phone.Controls
         }
 
         public event RoutedEventHandler EndTransition;
+
+        internal void RaiseEndTransition()
+        {
+            RoutedEventHandler handler = EndTransition;
+            if (handler != null) handler(this, new RoutedEventArgs { OriginalSource = this });
+        }
     }
 }

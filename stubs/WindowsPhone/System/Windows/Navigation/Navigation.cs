@@ -1,16 +1,21 @@
-// Stand-in for Silverlight's System.Windows.Navigation types: NavigationService (with its back
-// stack of JournalEntry), NavigationContext, UriMapperBase, NavigationMode, and the navigation
-// events' arguments and delegates. Navigating itself (Navigate, GoBack) is not written yet.
+// Stand-in for Silverlight's System.Windows.Navigation types: NavigationService (the root frame's
+// back stack of JournalEntry and its current source; Navigate and GoBack are the frame's),
+// NavigationContext, UriMapperBase, NavigationMode, and the navigation events' arguments and
+// delegates.
 using System.Collections.Generic;
+using System.Windows.Controls;
+using Microsoft.Phone.Controls;
 
 namespace System.Windows.Navigation
 {
     public sealed class NavigationService
     {
         private readonly List<JournalEntry> backStack = new List<JournalEntry>();
+        private readonly PhoneApplicationFrame frame;
 
-        internal NavigationService()
+        internal NavigationService(PhoneApplicationFrame frame)
         {
+            this.frame = frame;
         }
 
         public Uri CurrentSource { get; internal set; }
@@ -21,14 +26,20 @@ namespace System.Windows.Navigation
             get { return backStack.AsReadOnly(); }
         }
 
+        public bool CanGoBack
+        {
+            get { return backStack.Count > 0; }
+        }
+
         public bool Navigate(Uri source)
         {
-            throw new NotImplementedException("NavigationService.Navigate: frame navigation is not written yet.");
+            return frame.Navigate(source);
         }
 
         public void GoBack()
         {
-            throw new NotImplementedException("NavigationService.GoBack: frame navigation is not written yet.");
+            if (backStack.Count == 0) throw new InvalidOperationException("Cannot go back: the back stack is empty.");
+            frame.RequestGoBack();
         }
 
         public JournalEntry RemoveBackEntry()
@@ -38,16 +49,31 @@ namespace System.Windows.Navigation
             backStack.RemoveAt(0);
             return entry;
         }
+
+        internal void Push(JournalEntry entry)
+        {
+            backStack.Insert(0, entry);
+        }
+
+        // The most recent entry, taken off the stack; null when there is none.
+        internal JournalEntry Pop()
+        {
+            return backStack.Count == 0 ? null : RemoveBackEntry();
+        }
     }
 
     public sealed class JournalEntry
     {
-        internal JournalEntry(Uri source)
+        internal JournalEntry(Uri source, Page page)
         {
             Source = source;
+            Page = page;
         }
 
-        internal Uri Source { get; private set; }
+        public Uri Source { get; private set; }
+
+        // The page instance, shown again when the frame goes back to this entry.
+        internal Page Page { get; private set; }
     }
 
     public sealed class NavigationContext
@@ -94,10 +120,13 @@ namespace System.Windows.Navigation
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        internal NavigationFailedEventArgs(Uri uri)
+        internal NavigationFailedEventArgs(Uri uri, Exception exception)
         {
             Uri = uri;
+            Exception = exception;
         }
+
+        internal Exception Exception { get; private set; }
 
         public Uri Uri { get; private set; }
 
