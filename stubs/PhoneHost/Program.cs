@@ -83,7 +83,9 @@ namespace PhoneHost
             {
                 ui.Invoke(() =>
                 {
-                    if (PhoneApplicationService.Current != null) PhoneApplicationService.Current.RaiseClosing();
+                    if (PhoneApplicationService.Current == null) return;
+                    Console.WriteLine("Closing the app.");
+                    PhoneApplicationService.Current.RaiseClosing();
                 });
             }
             catch (InvalidOperationException e)
