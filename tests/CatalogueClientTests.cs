@@ -34,7 +34,8 @@ namespace Tests
         }
     }
 
-    public class CatalogueClientTests : IClassFixture<ServerFixture>
+    [Collection("app")]
+    public class CatalogueClientTests
     {
         private readonly CatalogueServer server;
 

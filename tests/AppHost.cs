@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Threading;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+using Nokia.Media.VideoClient;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The tests that run the app share one replacement catalogue server, at the address that
+    /// the app's ini names.
+    /// </summary>
+    [CollectionDefinition("app")]
+    public class AppCollection : ICollectionFixture<ServerFixture>
+    {
+    }
+
+    /// <summary>
+    /// The app as the phone runs it, on the stand-in: a new App made on the UI thread with its
+    /// root frame; a test drives it on that thread and waits for the queue, not for a time.
+    /// </summary>
+    internal sealed class AppHost : IDisposable
+    {
+        public static readonly Dispatcher Ui = Deployment.Current.Dispatcher;
+        public readonly List<Exception> Ended = new List<Exception>();
+        private readonly Action<Exception> onEnded;
+
+        public AppHost()
+        {
+            onEnded = error => { lock (Ended) Ended.Add(error); };
+            Dispatcher.AppEnded += onEnded;
+            Ui.Invoke(() => App = new App());
+        }
+
+        public App App { get; private set; }
+
+        public PhoneApplicationFrame Frame
+        {
+            get { return App.RootFrame; }
+        }
+
+        public void OnUi(Action action)
+        {
+            Ui.Invoke(action);
+        }
+
+        public void WaitFor(Func<bool> condition)
+        {
+            Assert.True(Ui.RunUntil(condition, TimeSpan.FromSeconds(30)), "The app did not get there in time.");
+        }
+
+        /// <summary>
+        /// Navigates the frame and waits until the page is shown and loaded.
+        /// </summary>
+        public T Open<T>(string uri) where T : PhoneApplicationPage
+        {
+            OnUi(() => Frame.Navigate(new Uri(uri, UriKind.Relative)));
+            return Shown<T>();
+        }
+
+        public T Shown<T>() where T : PhoneApplicationPage
+        {
+            WaitFor(() => Frame.Content is T || Ended.Count > 0);
+            Assert.Empty(Ended);
+            return (T)Frame.Content;
+        }
+
+        public void Dispose()
+        {
+            Dispatcher.AppEnded -= onEnded;
+        }
+    }
+}
