@@ -44,10 +44,10 @@ namespace Nokia.Media.Video.MediaApi
                 statusObj.Request.Headers[HttpRequestHeader.CacheControl] = "no-cache";
                 statusObj.Request.Headers[HttpRequestHeader.Pragma] = "no-cache";
 
-                statusObj.Request.BeginGetResponse(new AsyncCallback(RequestCallback), statusObj);
-                // The timer starts only after the request is begun, so it measures the wait for
-                // the response.
+                // The timer starts before the request is begun, so that a quick response always
+                // finds it running; it measures the wait for the response.
                 statusObj.StartTimer();
+                statusObj.Request.BeginGetResponse(new AsyncCallback(RequestCallback), statusObj);
             }
             catch (Exception e)
             {
@@ -93,9 +93,9 @@ namespace Nokia.Media.Video.MediaApi
             byte[] content = Encoding.UTF8.GetBytes(statusObj.RequestBody);
             stream.Write(content, 0, content.Length);
             stream.Close();
-            statusObj.Request.BeginGetResponse(new AsyncCallback(RequestCallback), statusObj);
             // The timeout clock starts once the body is written, so upload time is not counted.
             statusObj.StartTimer();
+            statusObj.Request.BeginGetResponse(new AsyncCallback(RequestCallback), statusObj);
         }
 
         private void RequestCallback(IAsyncResult result)

@@ -47,6 +47,25 @@ namespace System.Windows
 
         public event MouseEventHandler MouseMove;
 
+        // Stand-in extra for the host and tests: the user taps this element. Tap bubbles up from it
+        // through its parents; the first button on the way is clicked.
+        public void PerformTap()
+        {
+            var args = new GestureEventArgs { OriginalSource = this };
+            bool clicked = false;
+            for (UIElement element = this; element != null; element = element.Parent)
+            {
+                EventHandler<GestureEventArgs> tap = element.Tap;
+                if (tap != null) tap(element, args);
+                Controls.Primitives.ButtonBase button = element as Controls.Primitives.ButtonBase;
+                if (button != null && !clicked)
+                {
+                    clicked = true;
+                    button.RaiseClick(this);
+                }
+            }
+        }
+
         // No layout: every element sits at the origin, so the transform between two elements of
         // the same tree is the identity. Elements of different trees cannot be related.
         public GeneralTransform TransformToVisual(UIElement visual)

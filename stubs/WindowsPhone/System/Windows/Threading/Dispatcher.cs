@@ -12,6 +12,7 @@ namespace System.Windows.Threading
         private static readonly Dispatcher uiDispatcher = new Dispatcher();
         private readonly Queue<Action> queue = new Queue<Action>();
         private readonly Thread thread;
+        private long processed;
 
         private Dispatcher()
         {
@@ -80,14 +81,20 @@ namespace System.Windows.Threading
             DateTime end = DateTime.UtcNow + timeout;
             while (true)
             {
+                long seen;
+                lock (queue) seen = processed;
                 bool met = false;
                 Invoke(() => met = condition());
                 if (met) return true;
                 lock (queue)
                 {
-                    TimeSpan left = end - DateTime.UtcNow;
-                    if (left <= TimeSpan.Zero) return false;
-                    if (queue.Count == 0) Monitor.Wait(queue, left);
+                    // Waits only while nothing but the check itself has run since the last look.
+                    while (processed <= seen + 1 && queue.Count == 0)
+                    {
+                        TimeSpan left = end - DateTime.UtcNow;
+                        if (left <= TimeSpan.Zero) return false;
+                        Monitor.Wait(queue, left);
+                    }
                 }
             }
         }
@@ -114,7 +121,11 @@ namespace System.Windows.Threading
                         EndApp(error);
                     }
                 }
-                lock (queue) Monitor.PulseAll(queue);
+                lock (queue)
+                {
+                    processed++;
+                    Monitor.PulseAll(queue);
+                }
             }
         }
     }

@@ -9,6 +9,13 @@ namespace System.Windows.Controls.Primitives
         public ICommand Command { get; set; }
 
         public event RoutedEventHandler Click;
+
+        internal void RaiseClick(object originalSource)
+        {
+            RoutedEventHandler click = Click;
+            if (click != null) click(this, new RoutedEventArgs { OriginalSource = originalSource });
+            if (Command != null && Command.CanExecute(null)) Command.Execute(null);
+        }
     }
 
     public class ToggleButton : ButtonBase
