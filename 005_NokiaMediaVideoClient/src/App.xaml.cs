@@ -236,15 +236,15 @@ namespace Nokia.Media.VideoClient
                 return;
             }
 
-            // The stored usage-data choice defaults to false when it is missing, which leaves
-            // logging on and anonymous mode off.
+            // The stored usage-data choice (true: collection on, as the usage-data page writes it)
+            // defaults to on when it is missing, which leaves logging on and anonymous mode off.
             IsolatedStorageManager isolatedStorageManager = new IsolatedStorageManager();
-            bool YcsOrNps = false;
+            bool YcsOrNps = true;
             isolatedStorageManager.TryReadSettings(UsageDataStatusKey, ref YcsOrNps);
 
             // This runs before the analytics session starts in Application_Launching.
-            TvvAnalyticsInstance.AnonymousMode = YcsOrNps;
-            TvvAnalyticsInstance.LoggingEnabled = !YcsOrNps;
+            TvvAnalyticsInstance.AnonymousMode = !YcsOrNps;
+            TvvAnalyticsInstance.LoggingEnabled = YcsOrNps;
 
             // Create the frame but don't set it as RootVisual yet; this allows the splash
             // screen to remain active until the application is ready to render.

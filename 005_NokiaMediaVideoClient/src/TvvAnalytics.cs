@@ -90,7 +90,20 @@ namespace Nokia.Media.VideoClient
     }
 
     public bool AnonymousMode { get; set; }
-    public bool LoggingEnabled { get; set; }
+    /// <summary>
+    /// Handed on to the analytics engine, which records nothing while it is off.
+    /// </summary>
+    public bool LoggingEnabled
+    {
+      get { return analyticsInitialized && analyticsInstance.LoggingEnabled; }
+      set
+      {
+        if (analyticsInitialized)
+        {
+          analyticsInstance.LoggingEnabled = value;
+        }
+      }
+    }
 
     /// <summary>
     /// The source screen comes from MediaOpenSourceScreen, which callers must set before playback
