@@ -61,7 +61,7 @@ namespace System.Windows
                 if (button != null && !clicked)
                 {
                     clicked = true;
-                    button.RaiseClick(this);
+                    button.RaiseClick();
                 }
             }
         }

@@ -1,5 +1,5 @@
 // Stand-in for Silverlight's System.Windows.Controls.Primitives.ButtonBase, ToggleButton (IsChecked
-// a dependency property) and RangeBase.
+// a dependency property) and RangeBase. RaiseClick is the user's tap on a button.
 using System.Windows.Input;
 
 namespace System.Windows.Controls.Primitives
@@ -10,11 +10,18 @@ namespace System.Windows.Controls.Primitives
 
         public event RoutedEventHandler Click;
 
-        internal void RaiseClick(object originalSource)
+        // Stand-in extra: the user taps the button: Click, then the Command if it can execute.
+        public void RaiseClick()
         {
-            RoutedEventHandler click = Click;
-            if (click != null) click(this, new RoutedEventArgs { OriginalSource = originalSource });
-            if (Command != null && Command.CanExecute(null)) Command.Execute(null);
+            OnClick();
+        }
+
+        protected virtual void OnClick()
+        {
+            RoutedEventHandler handler = Click;
+            if (handler != null) handler(this, new RoutedEventArgs { OriginalSource = this });
+            ICommand command = Command;
+            if (command != null && command.CanExecute(null)) command.Execute(null);
         }
     }
 
