@@ -21,7 +21,7 @@ namespace Nokia.Media.VideoClient.ViewModels
         public const string PreLoadedDataName = "PreLoadedData";
         public const string ProductionTitleName = "ProductionTitle";
         public const string ProductionInfoName = "ProductionInfo";
-        public const string ProductionExpiryName = "ProductionExpiry";
+        public const string ProductionExpiryInfoName = "ProductionExpiryInfo";
 
         public const string ProductionDetailsTitleVisibilityName = "ProductionDetailsTitleVisibility";
         public const string ProductionDurationInfoName = "ProductionDurationInfo";
@@ -165,7 +165,7 @@ namespace Nokia.Media.VideoClient.ViewModels
                 if (this.productionExpiryInfo != value)
                 {
                     this.productionExpiryInfo = value;
-                    NotifyPropertyChanged(ProductionExpiryName);
+                    NotifyPropertyChanged(ProductionExpiryInfoName);
                 }
             }
         }

@@ -25,7 +25,7 @@ namespace Nokia.Media.VideoClient.ViewModels
 
         public const string SeriesStatusStringName = "SeriesStatusString";
 
-        public const string SearchStringName = "SearchString";
+        public const string ExecutedSearchStringName = "ExecutedSearchString";
 
         public const string SearchDoneName = "SearchDone";
 
@@ -197,7 +197,7 @@ namespace Nokia.Media.VideoClient.ViewModels
                 if (this.searchString != value)
                 {
                     this.searchString = value;
-                    this.NotifyPropertyChanged(SearchStringName);
+                    this.NotifyPropertyChanged(ExecutedSearchStringName);
                 }
             }
         }
@@ -344,10 +344,8 @@ namespace Nokia.Media.VideoClient.ViewModels
             this.ProductionsListVisibility = false;
             this.SearchProductions.Clear();
 
-            // The stored string is replaced by its escaped form, so calling StartSearch again on
-            // the same text escapes it a second time. Paging requests later reuse this escaped
-            // value.
-            this.searchString = Uri.EscapeDataString(this.searchString);
+            // The executed string stays as the user typed it (the page state saves it so); each
+            // request escapes it once, the first pages here and the later pages alike.
             // Both first-page requests go out together. Each ListUpdated handler sets its own
             // received flag, and IfSearchFinishedChangeVisibilities waits for both flags.
             this.FetchSearchSeriesPage(0, this.SearchSeries.PageSize);
@@ -445,7 +443,7 @@ namespace Nokia.Media.VideoClient.ViewModels
         public void FetchSearchProductionsPage(int pageIndex, int pageSize)
         {
             GlobalLoading.Instance.IsLoading = true;
-            this.api.GetSearchProductions(ExecutedSearchString, pageIndex, pageSize, this.SearchContextEntityId);
+            this.api.GetSearchProductions(Uri.EscapeDataString(ExecutedSearchString), pageIndex, pageSize, this.SearchContextEntityId);
         }
 
         /// <summary>
@@ -461,7 +459,7 @@ namespace Nokia.Media.VideoClient.ViewModels
         public void FetchSearchSeriesPage(int pageIndex, int pageSize)
         {
             GlobalLoading.Instance.IsLoading = true;
-            this.api.GetSearchSeries(ExecutedSearchString, pageIndex, pageSize, this.SearchContextEntityId);
+            this.api.GetSearchSeries(Uri.EscapeDataString(ExecutedSearchString), pageIndex, pageSize, this.SearchContextEntityId);
         }
 
         /// <summary>
@@ -498,9 +496,9 @@ namespace Nokia.Media.VideoClient.ViewModels
         public override void RestoreStateWhenNavigatedTo(IDictionary<string, Object> state)
         {
             // search item
-            if (state.ContainsKey(SearchStringName))
+            if (state.ContainsKey(ExecutedSearchStringName))
             {
-                this.ExecutedSearchString = state[SearchStringName] as string;
+                this.ExecutedSearchString = state[ExecutedSearchStringName] as string;
             }
 
             // search box
@@ -541,7 +539,7 @@ namespace Nokia.Media.VideoClient.ViewModels
         /// <param name="state">Container where state is stored</param>
         public override void SaveStateWhenNavigatingFrom(IDictionary<string, Object> state)
         {
-            state[SearchStringName] = this.ExecutedSearchString;
+            state[ExecutedSearchStringName] = this.ExecutedSearchString;
             // The text itself is not stored, only whether it was non-empty. See the matching
             // restore above.
             state[EnterSearchTextName] = !string.IsNullOrEmpty(this.EnterSearchText);

@@ -1,5 +1,6 @@
 // Stand-in for the phone's Microsoft.Phone.Controls.Pivot, PivotItem, Panorama, PanoramaItem and
-// LongListSelector. No swiping here: a panorama shows its default item (or its first).
+// LongListSelector (its ItemsSource, the groups, kept as given). No swiping here: a panorama shows
+// its default item (or its first).
 using System;
 using System.Windows.Controls;
 
@@ -38,6 +39,8 @@ namespace Microsoft.Phone.Controls
     public class LongListSelector : Control
     {
         private object selectedItem;
+
+        public System.Collections.IEnumerable ItemsSource { get; set; }
 
         // A change raises SelectionChanged at once, as ListBox does.
         public object SelectedItem

@@ -1,5 +1,6 @@
 // Stand-in for the phone's Microsoft.Phone.Shell.IApplicationBar, ApplicationBar and
-// ApplicationBarIconButton: the page's app bar, as values (nothing is drawn).
+// ApplicationBarIconButton: the page's app bar, as values (nothing is drawn). RaiseClick is the
+// user's tap on a button.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -57,5 +58,12 @@ namespace Microsoft.Phone.Shell
         public string Text { get; set; }
 
         public event EventHandler Click;
+
+        // Stand-in extra: the user taps the button.
+        public void RaiseClick()
+        {
+            EventHandler handler = Click;
+            if (handler != null) handler(this, EventArgs.Empty);
+        }
     }
 }

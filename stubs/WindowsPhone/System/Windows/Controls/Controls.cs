@@ -1,6 +1,7 @@
 // Stand-in for Silverlight's simple controls in System.Windows.Controls: Button,
-// HyperlinkButton, CheckBox, Slider, TextBlock, TextBox (Text a dependency property), Image and
-// ScrollViewer (values stored, nothing drawn).
+// HyperlinkButton (a tap goes to its NavigateUri: a page address in the frame of the page that
+// holds the link, a web address in the browser), CheckBox, Slider, TextBlock, TextBox (Text a
+// dependency property), Image and ScrollViewer (values stored, nothing drawn).
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 
@@ -12,6 +13,27 @@ namespace System.Windows.Controls
 
     public class HyperlinkButton : ButtonBase
     {
+        public Uri NavigateUri { get; set; }
+
+        protected override void OnClick()
+        {
+            base.OnClick();
+            if (NavigateUri == null) return;
+            if (NavigateUri.IsAbsoluteUri)
+            {
+                new Microsoft.Phone.Tasks.WebBrowserTask { Uri = NavigateUri }.Show();
+                return;
+            }
+            for (UIElement element = this; element != null; element = element.Parent)
+            {
+                Page page = element as Page;
+                if (page != null && page.NavigationService != null)
+                {
+                    page.NavigationService.Navigate(NavigateUri);
+                    return;
+                }
+            }
+        }
     }
 
     public class CheckBox : ToggleButton

@@ -1,6 +1,6 @@
 // Stand-in for Silverlight's System.Windows.Controls.ListBox, SelectionChangedEventArgs and
 // SelectionChangedEventHandler: a changed selection raises SelectionChanged at once (so a handler
-// that resets the selection re-enters it, as on the phone).
+// that resets the selection re-enters it, as on the phone). TapItem is the user's tap on an item.
 namespace System.Windows.Controls
 {
     public class ListBox : ItemsControl
@@ -24,6 +24,29 @@ namespace System.Windows.Controls
         public object SelectedItem { get; private set; }
 
         public event SelectionChangedEventHandler SelectionChanged;
+
+        // Stand-in extra: the user taps item index, touching part, an element of the item as its
+        // template shows it (templates are not expanded here: an Image for a thumbnail, a
+        // TextBlock for a text). The touch is routed from the part through the item's container
+        // and up through this list (UIElement.RaiseTap), then the tapped item is selected.
+        public void TapItem(int index, UIElement part)
+        {
+            if (index < 0 || index >= Items.Count) throw new ArgumentOutOfRangeException("index");
+            if (part == null) throw new ArgumentNullException("part");
+            var container = new ContentControl();
+            ReplaceChild(null, container);
+            try
+            {
+                container.Content = part;
+                part.RaiseTap();
+            }
+            finally
+            {
+                container.Content = null;
+                ReplaceChild(container, null);
+            }
+            SelectedIndex = index;
+        }
 
         // Nothing to scroll: there is no layout here.
         public void ScrollIntoView(object item)

@@ -1,5 +1,5 @@
 // Stand-in for Silverlight's System.Windows.Controls.Primitives.ButtonBase, ToggleButton (IsChecked
-// a dependency property) and RangeBase.
+// a dependency property) and RangeBase. RaiseClick is the user's tap on a button.
 using System.Windows.Input;
 
 namespace System.Windows.Controls.Primitives
@@ -9,6 +9,20 @@ namespace System.Windows.Controls.Primitives
         public ICommand Command { get; set; }
 
         public event RoutedEventHandler Click;
+
+        // Stand-in extra: the user taps the button: Click, then the Command if it can execute.
+        public void RaiseClick()
+        {
+            OnClick();
+        }
+
+        protected virtual void OnClick()
+        {
+            RoutedEventHandler handler = Click;
+            if (handler != null) handler(this, new RoutedEventArgs { OriginalSource = this });
+            ICommand command = Command;
+            if (command != null && command.CanExecute(null)) command.Execute(null);
+        }
     }
 
     public class ToggleButton : ButtonBase
