@@ -70,6 +70,9 @@ namespace Tests
 
         public void Dispose()
         {
+            // What the test left queued (a navigation, a send) runs before the next test.
+            Ui.Invoke(() => { });
+            Ui.Invoke(() => { });
             Dispatcher.AppEnded -= onEnded;
         }
     }

@@ -120,7 +120,7 @@ namespace Tests
                 OptionalUpdateSettings stored = null;
                 Assert.False(settings.TryReadSettings(OptionalUpdateSettings.OptionalUpdateSettingsKey, ref stored));
 
-                host.OnUi(() => ((UIElement)notice.FindName("ContinueButton")).PerformTap());
+                host.OnUi(() => ((UIElement)notice.FindName("ContinueButton")).RaiseTap());
                 Assert.Equal("Applications (this app)", MarketplaceDetailTask.Shown.Last());
             }
         }
@@ -143,7 +143,7 @@ namespace Tests
 
                 Assert.Equal("1.1.0.0", stored.Version);
                 int shown = MarketplaceDetailTask.Shown.Count;
-                host.OnUi(() => ((UIElement)main.FindName("OptionalUpdateAvailableHyperlink")).PerformTap());
+                host.OnUi(() => ((UIElement)main.FindName("OptionalUpdateAvailableHyperlink")).RaiseTap());
                 Assert.Equal(shown + 1, MarketplaceDetailTask.Shown.Count);
             }
         }
@@ -165,7 +165,7 @@ namespace Tests
                     return;
                 }
                 var terms = host.Shown<FirstTimePage>();
-                host.OnUi(() => ((System.Windows.Controls.Panel)terms.FindName("ButtonGrid")).Children[0].PerformTap());
+                host.OnUi(() => ((System.Windows.Controls.Panel)terms.FindName("ButtonGrid")).Children[0].RaiseTap());
                 host.Shown<MainPage>();
                 Assert.Equal("1.0", settings.ReadSettings<string>("LastAcceptedVersion"));
                 Assert.Empty(host.Frame.BackStack);

@@ -25,7 +25,7 @@ namespace Nokia.Media.VideoClient.ViewModels
 
         public const string SeriesStatusStringName = "SeriesStatusString";
 
-        public const string SearchStringName = "SearchString";
+        public const string SearchStringName = "ExecutedSearchString";
 
         public const string SearchDoneName = "SearchDone";
 
@@ -344,10 +344,8 @@ namespace Nokia.Media.VideoClient.ViewModels
             this.ProductionsListVisibility = false;
             this.SearchProductions.Clear();
 
-            // The stored string is replaced by its escaped form, so calling StartSearch again on
-            // the same text escapes it a second time. Paging requests later reuse this escaped
-            // value.
-            this.searchString = Uri.EscapeDataString(this.searchString);
+            // The executed string stays as the user typed it (the page state saves it so); each
+            // request escapes it once, the first pages here and the later pages alike.
             // Both first-page requests go out together. Each ListUpdated handler sets its own
             // received flag, and IfSearchFinishedChangeVisibilities waits for both flags.
             this.FetchSearchSeriesPage(0, this.SearchSeries.PageSize);
@@ -445,7 +443,7 @@ namespace Nokia.Media.VideoClient.ViewModels
         public void FetchSearchProductionsPage(int pageIndex, int pageSize)
         {
             GlobalLoading.Instance.IsLoading = true;
-            this.api.GetSearchProductions(ExecutedSearchString, pageIndex, pageSize, this.SearchContextEntityId);
+            this.api.GetSearchProductions(Uri.EscapeDataString(ExecutedSearchString), pageIndex, pageSize, this.SearchContextEntityId);
         }
 
         /// <summary>
@@ -461,7 +459,7 @@ namespace Nokia.Media.VideoClient.ViewModels
         public void FetchSearchSeriesPage(int pageIndex, int pageSize)
         {
             GlobalLoading.Instance.IsLoading = true;
-            this.api.GetSearchSeries(ExecutedSearchString, pageIndex, pageSize, this.SearchContextEntityId);
+            this.api.GetSearchSeries(Uri.EscapeDataString(ExecutedSearchString), pageIndex, pageSize, this.SearchContextEntityId);
         }
 
         /// <summary>
