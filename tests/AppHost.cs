@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Threading;
 using Microsoft.Phone.Controls;
@@ -16,6 +18,15 @@ namespace Tests
     [CollectionDefinition("app")]
     public class AppCollection : ICollectionFixture<ServerFixture>
     {
+        /// <summary>
+        /// The app's isolated store (settings, history, analytics) is this checkout's own, beside
+        /// the tests, and not shared with test runs of other checkouts on the same machine.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void OwnIsolatedStore()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(AppContext.BaseDirectory, "isolated-store"));
+        }
     }
 
     /// <summary>

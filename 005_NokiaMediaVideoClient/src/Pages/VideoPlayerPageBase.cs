@@ -188,6 +188,7 @@ namespace Nokia.Media.VideoClient.Pages
 
         private static void OnProviderLogoReady()
         {
+            PlayerViewModel.ProviderLogoReady -= new PlayerViewModel.ProviderLogoReadyDelegate(OnProviderLogoReady);
             if(Production.ProductionMedia.IsSmoothStreaming)
             {
                 OpenPage("/Pages/SmoothPlayerPage.xaml");

@@ -6,7 +6,7 @@ using System.Windows.Media;
 
 namespace System.Windows
 {
-    public abstract class UIElement : DependencyObject
+    public abstract partial class UIElement : DependencyObject
     {
         private double opacity = 1;
 

@@ -7,12 +7,15 @@ namespace System.Windows.Media
         Opening,
         Buffering,
         Playing,
-        Paused
+        Paused,
+        Stopped
     }
 
     public enum MediaStreamType
     {
-        Video
+        Audio,
+        Video,
+        Script
     }
 
     public enum Stretch

@@ -11,6 +11,7 @@ namespace System.Windows.Threading
     {
         private static readonly Dispatcher uiDispatcher = new Dispatcher();
         private readonly Queue<Action> queue = new Queue<Action>();
+        private long finished;
         private readonly Thread thread;
 
         private Dispatcher()
@@ -81,13 +82,15 @@ namespace System.Windows.Threading
             while (true)
             {
                 bool met = false;
-                Invoke(() => met = condition());
+                long checkedAfter = 0;
+                Invoke(() => { met = condition(); checkedAfter = finished; });
                 if (met) return true;
                 lock (queue)
                 {
                     TimeSpan left = end - DateTime.UtcNow;
                     if (left <= TimeSpan.Zero) return false;
-                    if (queue.Count == 0) Monitor.Wait(queue, left);
+                    // Waits only when nothing but the check itself has run since it looked.
+                    if (queue.Count == 0 && finished <= checkedAfter + 1) Monitor.Wait(queue, left);
                 }
             }
         }
@@ -114,7 +117,11 @@ namespace System.Windows.Threading
                         EndApp(error);
                     }
                 }
-                lock (queue) Monitor.PulseAll(queue);
+                lock (queue)
+                {
+                    finished++;
+                    Monitor.PulseAll(queue);
+                }
             }
         }
     }

@@ -1,5 +1,6 @@
 // Stand-in for the phone's Microsoft.Phone.Net.NetworkInformation: the network is Wi-Fi unless a
-// test sets NetworkInterface.NetworkInterfaceType to a cellular type or to None (no network).
+// test sets NetworkInterface.NetworkInterfaceType to a cellular type, another type (Unknown) or
+// None (no network).
 namespace Microsoft.Phone.Net.NetworkInformation
 {
     public static class DeviceNetworkInformation
@@ -31,6 +32,7 @@ namespace Microsoft.Phone.Net.NetworkInformation
         Ethernet,
         Wireless80211,
         MobileBroadbandGsm,
-        MobileBroadbandCdma
+        MobileBroadbandCdma,
+        Unknown
     }
 }
