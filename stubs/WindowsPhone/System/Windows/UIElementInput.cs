@@ -1,8 +1,9 @@
 // Stand-in extras (no phone API): the user's touch and mouse on an element, for the tests and the
 // host. RaiseTap is a tap as the phone reports it: ManipulationStarted, ManipulationCompleted and
 // Tap, each routed from the touched element up through the elements that hold it, with the touched
-// element as OriginalSource; the first button on the way is clicked. RaiseMouseDrag is a finger moved over the element: MouseEnter at the
-// first point, MouseMove at each point, MouseLeave at the last.
+// element as OriginalSource; the first button on the way is clicked. RaiseMouseDrag is a finger
+// moved over the element: MouseEnter at the first point, MouseMove at each point, MouseLeave at
+// the last.
 using System.Windows.Input;
 
 namespace System.Windows
