@@ -5,63 +5,46 @@ using System.Collections.ObjectModel;
 
 namespace System.Windows.Controls
 {
-    public class UIElementCollection : Collection<UIElement>
+    public class UIElementCollection : OwnedCollection<UIElement>
     {
-        private readonly UIElement owner;
-
         internal UIElementCollection(UIElement owner)
+            : base(owner, new List<UIElement>())
         {
-            this.owner = owner;
-        }
-
-        protected override void InsertItem(int index, UIElement item)
-        {
-            base.InsertItem(index, item);
-            owner.ReplaceChild(null, item);
-        }
-
-        protected override void SetItem(int index, UIElement item)
-        {
-            owner.ReplaceChild(this[index], item);
-            base.SetItem(index, item);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            owner.ReplaceChild(this[index], null);
-            base.RemoveItem(index);
-        }
-
-        protected override void ClearItems()
-        {
-            foreach (UIElement item in this) owner.ReplaceChild(item, null);
-            base.ClearItems();
         }
     }
 
-    public sealed class ItemCollection : Collection<object>
+    public sealed class ItemCollection : OwnedCollection<object>
     {
-        private readonly UIElement owner;
-
         internal ItemCollection(UIElement owner)
+            : base(owner, new List<object>())
         {
-            this.owner = owner;
         }
 
         // The items of an ItemsSource: data, read through the view.
         internal ItemCollection(UIElement owner, IList<object> view)
-            : base(view)
+            : base(owner, view)
+        {
+        }
+    }
+
+    // A list whose elements have its owner as their parent.
+    public abstract class OwnedCollection<T> : Collection<T>
+    {
+        private readonly UIElement owner;
+
+        internal OwnedCollection(UIElement owner, IList<T> items)
+            : base(items)
         {
             this.owner = owner;
         }
 
-        protected override void InsertItem(int index, object item)
+        protected override void InsertItem(int index, T item)
         {
             base.InsertItem(index, item);
             owner.ReplaceChild(null, item);
         }
 
-        protected override void SetItem(int index, object item)
+        protected override void SetItem(int index, T item)
         {
             owner.ReplaceChild(this[index], item);
             base.SetItem(index, item);
@@ -75,7 +58,7 @@ namespace System.Windows.Controls
 
         protected override void ClearItems()
         {
-            foreach (object item in this) owner.ReplaceChild(item, null);
+            foreach (T item in this) owner.ReplaceChild(item, null);
             base.ClearItems();
         }
     }
