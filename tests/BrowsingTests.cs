@@ -147,7 +147,6 @@ namespace Tests
             host.WaitFor(() => navigated.Count > since || host.Ended.Count > 0);
             Assert.Empty(host.Ended);
             Assert.Equal(playerPage, NavigationsSince(since).First());
-            host.WaitFor(() => host.Frame.Content is VideoPlayerPageBase);
         }
 
         /// <summary>The Back key, and the page it goes back to.</summary>

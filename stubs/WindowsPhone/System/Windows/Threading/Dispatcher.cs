@@ -12,7 +12,7 @@ namespace System.Windows.Threading
         private static readonly Dispatcher uiDispatcher = new Dispatcher();
         private readonly Queue<Action> queue = new Queue<Action>();
         private readonly Thread thread;
-        private long processed;
+        private readonly List<Waiter> waiters = new List<Waiter>();
 
         private Dispatcher()
         {
@@ -74,28 +74,30 @@ namespace System.Windows.Threading
             if (error != null) throw new InvalidOperationException("Invoke failed on the UI thread: " + error.Message, error);
         }
 
-        // Waits until the condition, checked on the UI thread after each queued item, holds;
-        // false when it does not within the timeout.
+        // Waits until the condition, checked on the UI thread now and after each queued item,
+        // holds; false when it does not within the timeout.
         public bool RunUntil(Func<bool> condition, TimeSpan timeout)
         {
-            DateTime end = DateTime.UtcNow + timeout;
-            while (true)
+            var waiter = new Waiter { Condition = condition };
+            Invoke(() =>
             {
-                long seen;
-                lock (queue) seen = processed;
-                bool met = false;
-                Invoke(() => met = condition());
-                if (met) return true;
-                lock (queue)
+                waiter.Met = condition();
+                if (!waiter.Met) lock (queue) waiters.Add(waiter);
+            });
+            DateTime end = DateTime.UtcNow + timeout;
+            lock (queue)
+            {
+                while (!waiter.Met)
                 {
-                    // Waits only while nothing but the check itself has run since the last look.
-                    while (processed <= seen + 1 && queue.Count == 0)
+                    TimeSpan left = end - DateTime.UtcNow;
+                    if (left <= TimeSpan.Zero)
                     {
-                        TimeSpan left = end - DateTime.UtcNow;
-                        if (left <= TimeSpan.Zero) return false;
-                        Monitor.Wait(queue, left);
+                        waiters.Remove(waiter);
+                        return false;
                     }
+                    Monitor.Wait(queue, left);
                 }
+                return true;
             }
         }
 
@@ -121,13 +123,24 @@ namespace System.Windows.Threading
                         EndApp(error);
                     }
                 }
-                lock (queue)
+                Waiter[] waiting;
+                lock (queue) waiting = waiters.ToArray();
+                foreach (Waiter waiter in waiting)
                 {
-                    processed++;
-                    Monitor.PulseAll(queue);
+                    bool met;
+                    try { met = waiter.Condition(); }
+                    catch (Exception) { met = false; }
+                    if (met) lock (queue) { waiter.Met = true; waiters.Remove(waiter); }
                 }
+                lock (queue) Monitor.PulseAll(queue);
             }
         }
+    }
+
+    internal sealed class Waiter
+    {
+        public Func<bool> Condition;
+        public bool Met;
     }
 
     public class DispatcherTimer
