@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Threading;
@@ -51,6 +53,20 @@ namespace Tests
         public PhoneApplicationFrame Frame
         {
             get { return App.RootFrame; }
+        }
+
+        /// <summary>
+        /// The newest bundle that the analytics engine wrote to the isolated store.
+        /// </summary>
+        public static string NewestAnalyticsBundle()
+        {
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                string newest = store.GetFileNames("InAppAnalytics/Bundle*").OrderBy(f => f).LastOrDefault();
+                if (newest == null) return string.Empty;
+                using (var reader = new StreamReader(store.OpenFile("InAppAnalytics/" + newest, FileMode.Open, FileAccess.Read)))
+                    return reader.ReadToEnd();
+            }
         }
 
         public void OnUi(Action action)

@@ -73,17 +73,6 @@ public class PlaybackTests : IDisposable
         return value;
     }
 
-    private static string NewestAnalyticsBundle()
-    {
-        using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
-        {
-            string newest = store.GetFileNames("InAppAnalytics/Bundle*").OrderBy(f => f).LastOrDefault();
-            if (newest == null) return string.Empty;
-            using (var reader = new StreamReader(store.OpenFile("InAppAnalytics/" + newest, FileMode.Open, FileAccess.Read)))
-                return reader.ReadToEnd();
-        }
-    }
-
     [Fact]
     public void ClearMediaPlaysFromItsAddressWithTheProviderLogoAnalyticsAndAHubEntry()
     {
@@ -94,9 +83,9 @@ public class PlaybackTests : IDisposable
 
         Assert.Equal(production.ProductionMedia.Url, Player(page).Source.AbsoluteUri);
         Assert.Equal("http://127.0.0.1:8080/img/prov-northwind-176x99.png", PlayerViewModel.ProviderLogoUri);
-        host.WaitFor(() => NewestAnalyticsBundle().Contains("mediaStreamOpen"));
+        host.WaitFor(() => AppHost.NewestAnalyticsBundle().Contains("mediaStreamOpen"));
         foreach (string detail in new[] { "territoryFeaturedScreen", "series-news-ep3", "prov-northwind", "chan-northwind-one", "series-news-season-1", "WirelessNetwork" })
-            Assert.Contains(detail, NewestAnalyticsBundle());
+            Assert.Contains(detail, AppHost.NewestAnalyticsBundle());
         MediaHistoryItem hub = null;
         host.WaitFor(() => { lock (MediaHistory.RecentPlays) return (hub = MediaHistory.RecentPlays.LastOrDefault(i => i.PlayerContext["PlayHistoryItemName"] == "series-news-ep3")) != null; });
         Assert.Equal(production.Name, hub.Title);
@@ -164,8 +153,8 @@ public class PlaybackTests : IDisposable
         WatchedProductionEntity last = Get(host, () => App.WatchedProductionHistory[0]);
         Assert.Equal("series-news-ep5", last.EntityId);
         Assert.Null(last.SecondsPlayed);
-        Assert.Contains("mediaStreamClose", NewestAnalyticsBundle());
-        Assert.Contains("series-news-ep5", NewestAnalyticsBundle());
+        Assert.Contains("mediaStreamClose", AppHost.NewestAnalyticsBundle());
+        Assert.Contains("series-news-ep5", AppHost.NewestAnalyticsBundle());
 
         // Played again: from the start, in one player page.
         OpenPlayer(host, production);

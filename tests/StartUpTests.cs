@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Windows;
@@ -32,15 +31,6 @@ namespace Tests
             settings.SaveSettings("UsageDataCollectionStatus", true);
             settings.SaveSettings("LastAcceptedVersion", "1.0");
             settings.DeleteSettings(OptionalUpdateSettings.OptionalUpdateSettingsKey);
-        }
-
-        private static string LastAnalyticsBundle()
-        {
-            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
-            using (var reader = new StreamReader(store.OpenFile("InAppAnalytics/" + store.GetFileNames("InAppAnalytics/Bundle*").Max(), FileMode.Open)))
-            {
-                return reader.ReadToEnd();
-            }
         }
 
         /// <summary>
@@ -78,7 +68,7 @@ namespace Tests
                 Assert.Equal("Execution only possible on a Nokia device.", Assert.IsType<InvalidOperationException>(host.Ended.Single()).Message);
                 Assert.IsType<InitPage>(host.Frame.Content);
                 Assert.Same(host.Frame, Application.Current.RootVisual);
-                Assert.Contains("StartUpScreen", LastAnalyticsBundle());
+                Assert.Contains("StartUpScreen", AppHost.NewestAnalyticsBundle());
             }
         }
 
@@ -183,15 +173,15 @@ namespace Tests
                     store.DeleteFile("WatchedProductionHistory.xml");
                 }
                 host.OnUi(() => PhoneApplicationService.Current.RaiseDeactivated());
-                Assert.Contains("SessionStop", LastAnalyticsBundle());
+                Assert.Contains("SessionStop", AppHost.NewestAnalyticsBundle());
                 using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
                 {
                     Assert.True(store.FileExists("WatchedProductionHistory.xml"));
                 }
                 host.OnUi(() => PhoneApplicationService.Current.RaiseActivated());
-                Assert.Contains("SessionStart", LastAnalyticsBundle());
+                Assert.Contains("SessionStart", AppHost.NewestAnalyticsBundle());
                 host.OnUi(() => PhoneApplicationService.Current.RaiseClosing());
-                Assert.Contains("SessionStop", LastAnalyticsBundle());
+                Assert.Contains("SessionStop", AppHost.NewestAnalyticsBundle());
             }
         }
     }
