@@ -14,6 +14,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Markup;
 using System.Windows.Navigation;
 using System.Xml;
 using Microsoft.Phone.Shell;
@@ -188,21 +189,10 @@ namespace Microsoft.Phone.Controls
             string path = uri.OriginalString;
             int end = path.IndexOfAny(new[] { '?', '#' });
             if (end >= 0) path = path.Substring(0, end);
-            path = path.TrimStart('/');
             try
             {
-                Assembly assembly;
-                int component = path.IndexOf(";component/", StringComparison.OrdinalIgnoreCase);
-                if (component >= 0)
-                {
-                    assembly = Assembly.Load(new AssemblyName(path.Substring(0, component)));
-                    path = path.Substring(component + ";component/".Length);
-                }
-                else
-                {
-                    if (Application.Current == null) throw new InvalidOperationException("There is no application.");
-                    assembly = Application.Current.GetType().Assembly;
-                }
+                Assembly assembly = XamlLoader.ComponentAssembly(path, Application.Current == null ? null : Application.Current.GetType().Assembly, out path);
+                if (assembly == null) throw new InvalidOperationException("There is no application.");
                 string className;
                 using (Stream stream = assembly.GetManifestResourceStream(path))
                 {

@@ -62,22 +62,32 @@ namespace System.Windows.Markup
         internal static void Load(object component, Uri resourceLocator)
         {
             string location = resourceLocator.OriginalString;
-            int separator = location.IndexOf(";component/", StringComparison.Ordinal);
-            if (!location.StartsWith("/", StringComparison.Ordinal) || separator < 0)
+            if (!location.StartsWith("/", StringComparison.Ordinal) || location.IndexOf(";component/", StringComparison.Ordinal) < 0)
             {
                 throw new ArgumentException("Not a component URI: " + location, "resourceLocator");
             }
-            string assemblyName = location.Substring(1, separator - 1);
-            string path = location.Substring(separator + ";component/".Length);
-            Assembly assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == assemblyName)
-                ?? Assembly.Load(new AssemblyName(assemblyName));
+            string path;
+            Assembly assembly = ComponentAssembly(location, null, out path);
             XDocument document;
             using (Stream stream = assembly.GetManifestResourceStream(path))
             {
-                if (stream == null) throw new IOException("No resource " + path + " in " + assemblyName + ".");
+                if (stream == null) throw new IOException("No resource " + path + " in " + assembly.GetName().Name + ".");
                 document = XDocument.Load(stream, LoadOptions.SetLineInfo);
             }
             new XamlLoader(component, path).Fill(component, document.Root);
+        }
+
+        // "/<Assembly>;component/<path>", or "/<path>" in the given assembly: the assembly that holds
+        // the resource, and the resource's name.
+        internal static Assembly ComponentAssembly(string location, Assembly defaultAssembly, out string path)
+        {
+            path = location.TrimStart('/');
+            int separator = path.IndexOf(";component/", StringComparison.OrdinalIgnoreCase);
+            if (separator < 0) return defaultAssembly;
+            string assemblyName = path.Substring(0, separator);
+            path = path.Substring(separator + ";component/".Length);
+            return AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == assemblyName)
+                ?? Assembly.Load(new AssemblyName(assemblyName));
         }
 
         internal static PropertyInfo FindProperty(Type type, string name, bool nonPublic)
