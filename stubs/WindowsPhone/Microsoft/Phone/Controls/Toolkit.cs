@@ -1,5 +1,5 @@
 // Stand-in for the Windows Phone toolkit's Microsoft.Phone.Controls.PerformanceProgressBar,
-// ToggleSwitch (IsChecked a dependency property), TransitionService and NavigationInTransition.
+// ToggleSwitch (IsChecked a dependency property; Header), TransitionService and NavigationInTransition.
 // Every element has its own navigation-in transition; the frame ends it (EndTransition) when it
 // shows the page.
 using System.Windows;
@@ -14,6 +14,8 @@ namespace Microsoft.Phone.Controls
 
     public class ToggleSwitch : ContentControl
     {
+        public object Header { get; set; }
+
         // A dependency property so that a two-way binding sees it change.
         private static readonly DependencyProperty IsCheckedProperty =
             DependencyProperty.Register("IsChecked", typeof(bool?), typeof(ToggleSwitch), null);

@@ -1,7 +1,7 @@
 // Stand-in for Silverlight's simple controls in System.Windows.Controls: Button,
 // HyperlinkButton (a tap goes to its NavigateUri: in the browser when its TargetName is
 // "_blank", else in the frame of the page that holds the link), CheckBox, Slider, TextBlock, TextBox (Text a
-// dependency property), Image and ScrollViewer (values stored, nothing drawn).
+// dependency property, cut at MaxLength), Image and ScrollViewer (values stored, nothing drawn).
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 
@@ -71,10 +71,13 @@ namespace System.Windows.Controls
             Text = string.Empty;
         }
 
+        // What is typed past it is cut (typing is setting Text here).
+        public int MaxLength { get; set; }
+
         public string Text
         {
             get { return (string)GetValue(TextProperty); }
-            set { SetValue(TextProperty, value); }
+            set { SetValue(TextProperty, MaxLength > 0 && value != null && value.Length > MaxLength ? value.Substring(0, MaxLength) : value); }
         }
     }
 

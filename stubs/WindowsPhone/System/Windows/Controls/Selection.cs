@@ -1,6 +1,7 @@
 // Stand-in for Silverlight's System.Windows.Controls.ListBox, SelectionChangedEventArgs and
 // SelectionChangedEventHandler: a changed selection raises SelectionChanged at once (so a handler
-// that resets the selection re-enters it, as on the phone). TapItem is the user's tap on an item.
+// that resets the selection re-enters it, as on the phone). A tap on a built row (RaiseTap on one of
+// its elements), or TapItem, is the user's tap on an item.
 namespace System.Windows.Controls
 {
     public class ListBox : ItemsControl
@@ -25,10 +26,15 @@ namespace System.Windows.Controls
 
         public event SelectionChangedEventHandler SelectionChanged;
 
-        // Stand-in extra: the user taps item index, touching part, an element of the item as its
-        // template shows it (templates are not expanded here: an Image for a thumbnail, a
-        // TextBlock for a text). The touch is routed from the part through the item's container
-        // and up through this list (UIElement.RaiseTap), then the tapped item is selected.
+        internal override void OnRowTapped(int index)
+        {
+            SelectedIndex = index;
+        }
+
+        // Stand-in extra: the user taps item index, touching part, an element that stands for a
+        // part of the item's row without building it (an Image for a thumbnail, a TextBlock for a
+        // text). The touch is routed from the part through a container of its own and up through
+        // this list (UIElement.RaiseTap), then the tapped item is selected.
         public void TapItem(int index, UIElement part)
         {
             if (index < 0 || index >= Items.Count) throw new ArgumentOutOfRangeException("index");

@@ -1,8 +1,10 @@
-// Stand-in for Silverlight's data binding ({Binding Path, Mode=TwoWay, Converter=...} in XAML): one
-// binding of one target property to a dotted path read from the inherited DataContext, updated
+// Stand-in for Silverlight's data binding ({Binding Path, Mode=TwoWay, Converter=...,
+// ConverterParameter=..., Source=...} in XAML): one binding of one target property to a dotted
+// path read from the inherited DataContext (or from the Source, when one is given), updated
 // when that changes or when an object on the path raises PropertyChanged (or changes a dependency
 // property of that name), and written back to the source when a two-way target changes. A path
-// that cannot be read leaves the target as it was (no exception), as on the phone.
+// that cannot be read, or a value that does not fit the target (a bool for a Visibility, say,
+// with no converter), leaves the target as it was (no exception), as on the phone.
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
@@ -19,6 +21,8 @@ namespace System.Windows.Data
         private readonly FrameworkElement context;
         private readonly string[] path;
         private readonly IValueConverter converter;
+        private readonly object parameter;
+        private readonly object source;
         private readonly List<Action> unsubscribes = new List<Action>();
         private bool updating;
         private bool applied;
@@ -27,13 +31,15 @@ namespace System.Windows.Data
 
         // context: the element whose DataContext is the source (the target itself, or the
         // nearest element above it in the markup).
-        internal Binding(object target, PropertyInfo targetProperty, FrameworkElement context, string path, bool twoWay, IValueConverter converter)
+        internal Binding(object target, PropertyInfo targetProperty, FrameworkElement context, string path, bool twoWay, IValueConverter converter, object parameter, object source)
         {
             this.target = target;
             this.targetProperty = targetProperty;
             this.context = context;
             this.path = path.Length == 0 ? new string[0] : path.Split('.');
             this.converter = converter;
+            this.parameter = parameter;
+            this.source = source;
             context.DataContextChanged += (sender, e) => Refresh();
             if (twoWay)
             {
@@ -56,7 +62,7 @@ namespace System.Windows.Data
         {
             foreach (Action unsubscribe in unsubscribes) unsubscribe();
             unsubscribes.Clear();
-            object value = context.DataContext;
+            object value = Source;
             bool resolved = value != null;
             for (int i = 0; i < path.Length && resolved; i++)
             {
@@ -119,7 +125,7 @@ namespace System.Windows.Data
         {
             if (applied && Equals(value, lastValue)) return;
             object converted = value;
-            if (converter != null) converted = converter.Convert(value, targetProperty.PropertyType, null, CultureInfo.CurrentCulture);
+            if (converter != null) converted = converter.Convert(value, targetProperty.PropertyType, parameter, CultureInfo.CurrentCulture);
             if (!XamlLoader.TryConvert(converted, targetProperty.PropertyType, out converted)) return;
             if (!applied) valueBefore = targetProperty.GetValue(target);
             applied = true;
@@ -131,21 +137,26 @@ namespace System.Windows.Data
         private void WriteBack()
         {
             if (updating || path.Length == 0) return;
-            object source = context.DataContext;
-            for (int i = 0; i < path.Length - 1 && source != null; i++)
+            object owner = Source;
+            for (int i = 0; i < path.Length - 1 && owner != null; i++)
             {
-                PropertyInfo step = XamlLoader.FindProperty(source.GetType(), path[i], false);
-                source = step != null && step.GetGetMethod() != null ? step.GetValue(source) : null;
+                PropertyInfo step = XamlLoader.FindProperty(owner.GetType(), path[i], false);
+                owner = step != null && step.GetGetMethod() != null ? step.GetValue(owner) : null;
             }
-            if (source == null) return;
-            PropertyInfo property = XamlLoader.FindProperty(source.GetType(), path[path.Length - 1], false);
+            if (owner == null) return;
+            PropertyInfo property = XamlLoader.FindProperty(owner.GetType(), path[path.Length - 1], false);
             if (property == null || property.GetSetMethod() == null) return;
             object value = targetProperty.GetValue(target);
-            if (converter != null) value = converter.ConvertBack(value, property.PropertyType, null, CultureInfo.CurrentCulture);
+            if (converter != null) value = converter.ConvertBack(value, property.PropertyType, parameter, CultureInfo.CurrentCulture);
             object converted;
             if (!XamlLoader.TryConvert(value, property.PropertyType, out converted)) return;
             lastValue = converted;
-            Update(() => property.SetValue(source, converted));
+            Update(() => property.SetValue(owner, converted));
+        }
+
+        private object Source
+        {
+            get { return source ?? context.DataContext; }
         }
 
         private void Update(Action action)

@@ -3,8 +3,9 @@
 // the xmlns (the presentation namespace or clr-namespace, looked up in the loaded assemblies),
 // attribute values are converted to the property's type, property elements, content, attached
 // properties (their Set methods), events (wired to the component's methods), x:Name (the root's
-// name scope), x:Key, {StaticResource} and {Binding} are handled; DataTemplate content is kept,
-// not expanded. Only what the project's XAML uses. XamlParseException stands in for Silverlight's.
+// name scope), x:Key, {StaticResource} and {Binding} are handled. DataTemplate markup is kept with
+// the resources it can see, and built on each DataTemplate.LoadContent (LoadTemplate), in a name
+// scope of its own. Only what the project's XAML uses. XamlParseException stands in for Silverlight's.
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
@@ -52,6 +53,9 @@ namespace System.Windows.Markup
         // The objects being built, outermost first (for resources and the binding's element).
         private readonly List<object> ancestors = new List<object>();
 
+        // A template's: the resources it could see where it was written, from the inside out.
+        private List<ResourceDictionary> scope = new List<ResourceDictionary>();
+
         private XamlLoader(object root, string file)
         {
             this.root = root;
@@ -77,6 +81,12 @@ namespace System.Windows.Markup
             new XamlLoader(component, path).Fill(component, document.Root);
         }
 
+        // A new element tree from the template's markup; its names go in its root's name scope.
+        internal static DependencyObject LoadTemplate(DataTemplate template)
+        {
+            return (DependencyObject)new XamlLoader(template.Component, template.File) { scope = template.Scope }.Create(template.Markup);
+        }
+
         // "/<Assembly>;component/<path>", or "/<path>" in the given assembly: the assembly that holds
         // the resource, and the resource's name.
         internal static Assembly ComponentAssembly(string location, Assembly defaultAssembly, out string path)
@@ -90,9 +100,10 @@ namespace System.Windows.Markup
                 ?? Assembly.Load(new AssemblyName(assemblyName));
         }
 
+        // A property by name, a static one too (a binding reads those through an instance, as on the phone).
         internal static PropertyInfo FindProperty(Type type, string name, bool nonPublic)
         {
-            BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly;
+            BindingFlags flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.DeclaredOnly;
             if (nonPublic) flags |= BindingFlags.NonPublic;
             for (Type t = type; t != null; t = t.BaseType)
             {
@@ -114,6 +125,7 @@ namespace System.Windows.Markup
         }
 
         // A bound value made fit for the target type; false when it cannot be (the target is left).
+        // An enum (Visibility) is reached only through a converter, as on the phone.
         internal static bool TryConvert(object value, Type type, out object result)
         {
             result = value;
@@ -122,7 +134,11 @@ namespace System.Windows.Markup
             try
             {
                 Type underlying = Nullable.GetUnderlyingType(type) ?? type;
-                if (type == typeof(string))
+                if (underlying.IsEnum)
+                {
+                    return false;
+                }
+                else if (type == typeof(string))
                 {
                     result = Convert.ToString(value, CultureInfo.InvariantCulture);
                 }
@@ -134,7 +150,7 @@ namespace System.Windows.Markup
                 {
                     result = new BitmapImage { UriSource = (Uri)value };
                 }
-                else if (value is IConvertible && !underlying.IsEnum && typeof(IConvertible).IsAssignableFrom(underlying))
+                else if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(underlying))
                 {
                     result = Convert.ChangeType(value, underlying, CultureInfo.InvariantCulture);
                 }
@@ -307,6 +323,9 @@ namespace System.Windows.Markup
             if (template != null)
             {
                 template.Markup = element.Elements().FirstOrDefault();
+                template.File = file;
+                template.Component = root;
+                template.Scope = Dictionaries();
                 return template;
             }
             Fill(obj, element);
@@ -315,8 +334,8 @@ namespace System.Windows.Markup
 
         private void SetName(object obj, string name)
         {
-            FrameworkElement scope = root as FrameworkElement;
-            if (scope != null) scope.RegisterName(name, obj);
+            FrameworkElement nameScope = ancestors[0] as FrameworkElement;
+            if (nameScope != null) nameScope.RegisterName(name, obj);
             PropertyInfo property = FindProperty(obj.GetType(), "Name", true);
             if (property != null && property.PropertyType == typeof(string) && property.GetSetMethod(true) != null)
             {
@@ -378,6 +397,7 @@ namespace System.Windows.Markup
             string path = "";
             bool twoWay = false;
             IValueConverter converter = null;
+            object parameter = null, source = null;
             foreach (KeyValuePair<string, string> argument in MarkupArguments(markup))
             {
                 switch (argument.Key)
@@ -393,6 +413,12 @@ namespace System.Windows.Markup
                     case "Converter":
                         converter = (IValueConverter)MarkupValue(argument.Value, typeof(IValueConverter));
                         break;
+                    case "ConverterParameter":
+                        parameter = IsMarkup(argument.Value) ? MarkupValue(argument.Value, typeof(object)) : argument.Value;
+                        break;
+                    case "Source":
+                        source = MarkupValue(argument.Value, typeof(object));
+                        break;
                     default:
                         throw new NotSupportedException("Binding " + argument.Key + ".");
                 }
@@ -400,15 +426,12 @@ namespace System.Windows.Markup
             FrameworkElement context = null;
             for (int i = ancestors.Count - 1; i >= 0 && context == null; i--) context = ancestors[i] as FrameworkElement;
             if (context == null) throw new NotSupportedException("A binding outside any element.");
-            new Binding(obj, property, context, path, twoWay, converter);
+            new Binding(obj, property, context, path, twoWay, converter, parameter, source);
         }
 
-        // {StaticResource Key}: the markup's resources from the inside out, then the application's.
-        private object MarkupValue(string markup, Type type)
+        // The markup's resources from the inside out (a template's go on where it was written).
+        private List<ResourceDictionary> Dictionaries()
         {
-            string name = MarkupName(markup);
-            if (name != "StaticResource") throw new NotSupportedException("Markup extension " + name + " here.");
-            string key = MarkupArguments(markup).Single().Value;
             List<ResourceDictionary> dictionaries = new List<ResourceDictionary>();
             for (int i = ancestors.Count - 1; i >= 0; i--)
             {
@@ -417,6 +440,17 @@ namespace System.Windows.Markup
                 if (ancestor is FrameworkElement) dictionaries.Add(((FrameworkElement)ancestor).Resources);
                 if (ancestor is Application) dictionaries.Add(((Application)ancestor).Resources);
             }
+            dictionaries.AddRange(scope);
+            return dictionaries;
+        }
+
+        // {StaticResource Key}: the markup's resources from the inside out, then the application's.
+        private object MarkupValue(string markup, Type type)
+        {
+            string name = MarkupName(markup);
+            if (name != "StaticResource") throw new NotSupportedException("Markup extension " + name + " here.");
+            string key = MarkupArguments(markup).Single().Value;
+            List<ResourceDictionary> dictionaries = Dictionaries();
             if (Application.Current != null) dictionaries.Add(Application.Current.Resources);
             foreach (ResourceDictionary dictionary in dictionaries)
             {

@@ -1,6 +1,7 @@
 // Stand-in for Silverlight's System.Windows.Media.VisualTreeHelper and GeneralTransform. There
-// are no templates, so the visual tree is the element tree: a panel's children, a control's
-// content, a border's child, an items control's element items.
+// are no control templates, so the visual tree is the element tree: a panel's children, a
+// control's content (or what its ContentTemplate built), a border's child, an items control's
+// element items or built rows.
 using System.Linq;
 
 namespace System.Windows.Media
