@@ -118,8 +118,8 @@ namespace Nokia.Media.VideoClient.Controls
                 null);
 
         /// <summary>
-        /// The three style properties are private and exist only so the XAML can bind to them
-        /// through the LayoutRoot data context.
+        /// The three style properties have private setters and exist only so the XAML can bind to
+        /// them through the LayoutRoot data context.
         /// </summary>
         public static readonly DependencyProperty DetailsWrapperStyleProperty =
             DependencyProperty.Register(
@@ -290,37 +290,37 @@ namespace Nokia.Media.VideoClient.Controls
         /// <summary>
         /// Used to indicate whether SplitTilt effect should be used.
         /// </summary>
-        private bool SplitTilt
+        public bool SplitTilt
         {
             get { return (bool)GetValue(SplitTiltProperty); }
-            set { SetValue(SplitTiltProperty, value); }
+            private set { SetValue(SplitTiltProperty, value); }
         }
 
         /// <summary>
         /// Used to set the style of details wrapper.
         /// </summary>
-        private Style DetailsWrapperStyle
+        public Style DetailsWrapperStyle
         {
             get { return (Style)GetValue(DetailsWrapperStyleProperty); }
-            set { SetValue(DetailsWrapperStyleProperty, value); }
+            private set { SetValue(DetailsWrapperStyleProperty, value); }
         }
 
         /// <summary>
         /// Used to set the style of title.
         /// </summary>
-        private Style TitleStyle
+        public Style TitleStyle
         {
             get { return (Style)GetValue(TitleStyleProperty); }
-            set { SetValue(TitleStyleProperty, value); }
+            private set { SetValue(TitleStyleProperty, value); }
         }
 
         /// <summary>
         /// Used to set the style of details.
         /// </summary>
-        private Style DetailStyle
+        public Style DetailStyle
         {
             get { return (Style)GetValue(DetailStyleProperty); }
-            set { SetValue(DetailStyleProperty, value); }
+            private set { SetValue(DetailStyleProperty, value); }
         }
         #endregion Properties 
     }

@@ -1,5 +1,6 @@
 // Stand-in for Silverlight's System.Windows.UIElement and Visibility: input events, visibility,
-// opacity, and the link to the parent element (there is no layout or drawing here).
+// opacity, hit testing (kept as a value), and the link to the parent element (there is no layout
+// or drawing here).
 using System.Collections.Generic;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -9,6 +10,7 @@ namespace System.Windows
     public abstract partial class UIElement : DependencyObject
     {
         private double opacity = 1;
+        private bool isHitTestVisible = true;
 
         // Set when the element is put into another's Children, Content, Child or Items.
         internal UIElement Parent { get; private set; }
@@ -25,6 +27,12 @@ namespace System.Windows
         {
             get { return opacity; }
             set { opacity = value; }
+        }
+
+        public bool IsHitTestVisible
+        {
+            get { return isHitTestVisible; }
+            set { isHitTestVisible = value; }
         }
 
         public event RoutedEventHandler GotFocus;

@@ -55,6 +55,8 @@ namespace System.Windows.Controls
 
         public string Text { get; set; }
 
+        public Brush Foreground { get; set; }
+
         public TextWrapping TextWrapping { get; set; }
 
         public TextTrimming TextTrimming { get; set; }
