@@ -4,12 +4,14 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using MediaApiServer;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Microsoft.Phone.Tasks;
 using Nokia.Media.Video.MediaApi.Objects;
 using Nokia.Media.VideoClient;
+using Nokia.Media.VideoClient.Controls;
 using Nokia.Media.VideoClient.Models;
 using Nokia.Media.VideoClient.Pages;
 using Nokia.Media.VideoClient.Resources.Localization;
@@ -66,8 +68,7 @@ namespace Tests
         {
             MainPage main = OpenMainPage();
             ListBox providers = Element<ListBox>(main, "ProvidersList");
-            int index = IndexOf(providers, item => ((ProviderEntity)item).Name == name);
-            host.OnUi(() => providers.TapItem(index, new TextBlock()));
+            Tap(Row(providers, IndexOf(providers, item => ((ProviderEntity)item).Name == name)), false);
             ProviderPage page = host.Shown<ProviderPage>();
             ProviderViewModel model = Model<ProviderViewModel>(page);
             host.WaitFor(() => model.ProviderProductions.Count > 0 || model.ProviderProductionsErrorMessage != string.Empty);
@@ -118,6 +119,79 @@ namespace Tests
             var items = new List<T>();
             host.OnUi(() => items.AddRange(list.Items.Cast<T>()));
             return items;
+        }
+
+        /// <summary>The element and every element it holds, as the visual tree has them.</summary>
+        private static IEnumerable<DependencyObject> Within(DependencyObject element)
+        {
+            yield return element;
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
+            {
+                foreach (DependencyObject inner in Within(VisualTreeHelper.GetChild(element, i))) yield return inner;
+            }
+        }
+
+        /// <summary>
+        /// The row that the list shows at index, built as the phone builds a row it shows: the
+        /// ListItemControl of its template, or null while its item has not arrived (on the UI thread).
+        /// </summary>
+        private static ListItemControl RowAt(ItemsControl list, int index)
+        {
+            return Within(list.ItemContainerGenerator.ContainerFromIndex(index)).OfType<ListItemControl>().SingleOrDefault();
+        }
+
+        private ListItemControl Row(ItemsControl list, int index)
+        {
+            ListItemControl row = null;
+            host.OnUi(() => row = RowAt(list, index));
+            return row;
+        }
+
+        /// <summary>The A-Z list's row of the show, once the list is scrolled to it.</summary>
+        private ListItemControl Row(LongListSelector list, SeriesEntity show)
+        {
+            ListItemControl row = null;
+            host.OnUi(() =>
+            {
+                list.ScrollTo(show);
+                row = Within(list).OfType<ListItemControl>().Single(r => r.DataContext == show);
+            });
+            return row;
+        }
+
+        /// <summary>The titles of all the list's rows.</summary>
+        private List<string> Titles(ItemsControl list)
+        {
+            var titles = new List<string>();
+            host.OnUi(() => titles.AddRange(Enumerable.Range(0, list.Items.Count).Select(i => RowAt(list, i).Title)));
+            return titles;
+        }
+
+        /// <summary>The A-Z list's jump tiles, one a letter, as the list shows them when they are opened.</summary>
+        private List<Border> Tiles(LongListSelector list)
+        {
+            var tiles = new List<Border>();
+            host.OnUi(() =>
+            {
+                list.DisplayAllGroups();
+                tiles.AddRange(Within(list).OfType<Border>());
+            });
+            return tiles;
+        }
+
+        private static string Letter(Border tile)
+        {
+            return ((TextBlock)tile.Child).Text;
+        }
+
+        /// <summary>The user's tap on the row's thumbnail (its image) or on its title, in the layout the row shows.</summary>
+        private void Tap(ListItemControl row, bool thumbnail)
+        {
+            host.OnUi(() =>
+            {
+                var part = (FrameworkElement)row.FindName((row.JoinedTilt ? "NonProductionItem" : "ProductionItem") + (thumbnail ? "Thumbnail" : "Title"));
+                (thumbnail ? (UIElement)part.FindName("ThumbnailImage") : part).RaiseTap();
+            });
         }
 
         private int Navigations
@@ -234,10 +308,10 @@ namespace Tests
         {
             MainPage page = OpenMainPage();
 
-            List<ProductionEntity> featured = Items<ProductionEntity>(Element<ListBox>(page, "TerritoryFeaturedProductionsList"));
-            Assert.Equal(server.Catalogue.Featured, featured.Select(p => p.EntityId));
-            List<ProviderEntity> providers = Items<ProviderEntity>(Element<ListBox>(page, "ProvidersList"));
-            Assert.Equal(new[] { "Archive Vault", "Indie Screen", "Northwind TV" }, providers.Select(p => p.Name));
+            // An episode is shown under its series' name.
+            Assert.Equal(new[] { "Harbour Street", "Aurora Concert", "The Long Winter", "Silent Fjord", "Puffin Island", "Lake House" },
+                Titles(Element<ListBox>(page, "TerritoryFeaturedProductionsList")));
+            Assert.Equal(new[] { "Archive Vault", "Indie Screen", "Northwind TV" }, Titles(Element<ListBox>(page, "ProvidersList")));
             Assert.Equal(string.Empty, Model<MainViewModel>(page).ProvidersErrorMessage);
         }
 
@@ -261,14 +335,14 @@ namespace Tests
 
                 // The list reads the rows it shows: the last row of the first page asks for the next,
                 // the last row of the list for none past the end.
-                Assert.NotNull(Item<ProviderEntity>(list, 19));
-                host.WaitFor(() => list.Items[24] != null);
-                Assert.Equal("Northwind TV", Item<ProviderEntity>(list, 24).Name);
+                Assert.NotNull(Row(list, 19));
+                host.WaitFor(() => RowAt(list, 24) != null);
+                Assert.Equal("Northwind TV", Row(list, 24).Title);
                 Assert.Equal(new[] { 1 }, asked);
                 Assert.Contains("startindex=20&", RequestsSince(before).Where(r => r.Contains("/providers?")).Last());
 
                 // A provider of the second page opens like any other.
-                host.OnUi(() => list.TapItem(24, new TextBlock()));
+                Tap(Row(list, 24), false);
                 ProviderPage provider = host.Shown<ProviderPage>();
                 Assert.Equal("prov-northwind", Model<ProviderViewModel>(provider).Provider.EntityId);
             }
@@ -283,15 +357,15 @@ namespace Tests
         {
             MainPage page = OpenMainPage();
             ListBox list = Element<ListBox>(page, "TerritoryFeaturedProductionsList");
-            int index = IndexOf(list, item => ((ProductionEntity)item).EntityId == "series-harbour-ep8");
+            ListItemControl row = Row(list, IndexOf(list, item => ((ProductionEntity)item).EntityId == "series-harbour-ep8"));
 
-            host.OnUi(() => list.TapItem(index, new TextBlock()));
+            Tap(row, false);
             ProductionPage production = host.Shown<ProductionPage>();
             Assert.Equal("series-harbour-ep8", Model<ProductionViewModel>(production).PreLoadedData.EntityId);
             Back(page);
 
             int since = Navigations;
-            host.OnUi(() => list.TapItem(index, new Image()));
+            Tap(row, true);
             Plays(since, SmoothPlayerPage);
         }
 
@@ -304,7 +378,7 @@ namespace Tests
             Assert.Equal(string.Empty, Item<ProductionEntity>(list, index).ProductionMedia.ContentProtection);
 
             int before = server.RequestLog.Length;
-            host.OnUi(() => list.TapItem(index, new TextBlock()));
+            Tap(Row(list, index), false);
             ProductionPage production = host.Shown<ProductionPage>();
             ProductionEntity shown = Model<ProductionViewModel>(production).PreLoadedData;
             Assert.Equal("prod-aurora-concert", shown.EntityId);
@@ -314,7 +388,7 @@ namespace Tests
 
             before = server.RequestLog.Length;
             int since = Navigations;
-            host.OnUi(() => list.TapItem(index, new Image()));
+            Tap(Row(list, index), true);
             Plays(since, PlayerPage);
             Assert.Contains(RequestsSince(before), r => r.StartsWith("GET /eapi/1.0/fi/products/prod-aurora-concert?"));
         }
@@ -390,13 +464,19 @@ namespace Tests
             Assert.Equal("series-harbour-ep8", model.FeaturedProduction.EntityId);
             Assert.True(model.MoreFeaturedProductionsItemsAvailable);
             Assert.Equal(33, Count(Element<ListBox>(page, "ProviderProductionsList")));
-            Assert.Equal(new[] { "Drama", "Kids", "Music", "News" }, Items<FacetEntity>(Element<ListBox>(page, "ProviderCategoriesList")).Select(c => c.Name));
-            Assert.Equal(new[] { "Northwind One", "Northwind Kids" }, Items<ChannelEntity>(Element<ListBox>(page, "ProviderChannelsList")).Select(c => c.Name));
-            var shows = (IEnumerable<Group<SeriesEntity>>)Element<LongListSelector>(page, "ProviderAllSeriesList").ItemsSource;
-            // The shows come grouped by their first letter, among the empty groups of the alphabet.
-            Assert.Equal(26, shows.Count());
-            Assert.Equal(new[] { "e", "h", "p", "s" }, shows.Where(g => g.Any()).Select(g => g.Key));
-            Assert.Equal(new[] { "Silent Fjord" }, shows.Single(g => g.Key == "s").Select(se => se.Name));
+            Assert.Equal(new[] { "Drama", "Kids", "Music", "News" }, Titles(Element<ListBox>(page, "ProviderCategoriesList")));
+            Assert.Equal(new[] { "Northwind One", "Northwind Kids" }, Titles(Element<ListBox>(page, "ProviderChannelsList")));
+            var shows = Element<LongListSelector>(page, "ProviderAllSeriesList");
+            // The shows come grouped by their first letter: the jump list has every letter, and
+            // only those with shows can be chosen.
+            List<Border> tiles = Tiles(shows);
+            Assert.Equal(26, tiles.Count);
+            Assert.Equal(new[] { "e", "h", "p", "s" }, tiles.Where(t => t.IsHitTestVisible).Select(Letter));
+            Group<SeriesEntity> s = ((IEnumerable<Group<SeriesEntity>>)shows.ItemsSource).Single(g => g.Key == "s");
+            Assert.Equal("Silent Fjord", Row(shows, s.Single()).Title);
+            // Its group's header is its letter.
+            host.OnUi(() => shows.ScrollTo(s));
+            Assert.Contains(Within(shows).OfType<TextBlock>(), header => header.Text == "s" && VisualTreeHelper.GetParent(header) is ContentControl);
             Assert.Equal(new[] { "FeaturedPivotItem", "ProviderProductionsPivotItem", "ProviderCategoriesPivotItem", "ProviderChannelsPivotItem", "ProviderAllShowsPivotItem" },
                 Items<PivotItem>(Element<Pivot>(page, "ProviderPivotControl")).Select(p => p.Name));
         }
@@ -460,17 +540,16 @@ namespace Tests
             ListBox list = Element<ListBox>(page, "FeaturedProductionsList");
             host.WaitFor(() => list.Items.Count > 0);
             Assert.Equal("NORTHWIND TV", model.ProviderName);
-            Assert.Equal(server.Catalogue.Provider("prov-northwind").Featured, Items<ProductionEntity>(list).Select(p => p.EntityId));
+            Assert.Equal(new[] { "Harbour Street", "Aurora Concert", "Silent Fjord", "Evening News" }, Titles(list));
 
             // The concert comes without its protection: it is fetched before its page opens.
-            int index = IndexOf(list, item => ((ProductionEntity)item).EntityId == "prod-aurora-concert");
-            host.OnUi(() => list.TapItem(index, new TextBlock()));
+            Tap(Row(list, IndexOf(list, item => ((ProductionEntity)item).EntityId == "prod-aurora-concert")), false);
             ProductionPage production = host.Shown<ProductionPage>();
             Assert.Equal("none", Model<ProductionViewModel>(production).PreLoadedData.ProductionMedia.ContentProtection);
             Back(page);
 
             int since = Navigations;
-            host.OnUi(() => list.TapItem(0, new Image()));
+            Tap(Row(list, 0), true);
             Plays(since, SmoothPlayerPage);
         }
 
@@ -483,37 +562,58 @@ namespace Tests
             host.OnUi(() => Model<ProviderViewModel>(page).ProviderProductions.ListExhausted += (sender, e) => asked.Add(e.Page));
             int before = server.RequestLog.Length;
 
-            Assert.NotNull(Item<ProductionEntity>(list, 19));
-            host.WaitFor(() => list.Items[32] != null);
+            Assert.NotNull(Row(list, 19));
+            host.WaitFor(() => RowAt(list, 32) != null);
             string[] pages = RequestsSince(before).Where(r => r.Contains("/providers/prov-northwind/products?")).ToArray();
             Assert.Contains("startindex=20&", Assert.Single(pages));
             // The last row asks for no page past the end.
-            Assert.NotNull(Item<ProductionEntity>(list, 32));
             Assert.Equal(new[] { 1 }, asked);
 
             ProductionEntity first = Item<ProductionEntity>(list, 0);
-            host.OnUi(() => list.TapItem(0, new TextBlock()));
+            ListItemControl row = Row(list, 0);
+            Tap(row, false);
             ProductionPage production = host.Shown<ProductionPage>();
             Assert.Equal(first.EntityId, Model<ProductionViewModel>(production).PreLoadedData.EntityId);
             Back(page);
 
             int since = Navigations;
-            host.OnUi(() => list.TapItem(0, new Image()));
+            Tap(row, true);
             Plays(since, first.ProductionMedia.IsSmoothStreaming ? SmoothPlayerPage : PlayerPage);
         }
 
         [Fact]
-        public void AnExpiredLatestProductionIsShownButNotOpened()
+        public void TheRowsShowSerialSingularAndExpiredProductionsAndEmptyLettersAndTheExpiredIsNotOpened()
         {
             ProviderPage page = OpenProvider("Indie Screen");
             ListBox list = Element<ListBox>(page, "ProviderProductionsList");
-            int expired = IndexOf(list, item => ((ProductionEntity)item).IsExpired);
-            Assert.Equal("prod-old-reel", Item<ProductionEntity>(list, expired).EntityId);
+
+            // An episode is shown under its series' name, a film under its own, with its length.
+            ListItemControl serial = Row(list, IndexOf(list, item => ((ProductionEntity)item).ProductionSeries.EntityId == "series-shorts"));
+            Assert.Equal("Short Stories", serial.Title);
+            Assert.StartsWith("Short Stories, episode ", serial.FirstDetail);
+            ListItemControl singular = Row(list, IndexOf(list, item => ((ProductionEntity)item).EntityId == "prod-long-winter"));
+            Assert.Equal(new[] { "The Long Winter", string.Format(ClientResources.GeneralMinutesInclusion, 90) }, new[] { singular.Title, singular.FirstDetail });
+            // An expired one is dimmed and says so.
+            ListItemControl expired = Row(list, IndexOf(list, item => ((ProductionEntity)item).IsExpired));
+            Assert.Equal(new[] { "The Old Reel", ClientResources.GeneralExpiredLabel }, new[] { expired.Title, expired.SecondDetail });
+            Assert.Same(Application.Current.Resources["DimmedGeneralListItemTitleStyle"], ((TextBlock)expired.FindName("ProductionItemTitle")).Style);
+            Assert.True(((ThumbnailControl)expired.FindName("ProductionItemThumbnail")).ThumbnailDisabled);
+            Assert.Same(Application.Current.Resources["GeneralListItemTitleStyle"], ((TextBlock)singular.FindName("ProductionItemTitle")).Style);
+
+            // A letter without shows is dimmed and cannot be chosen.
+            host.WaitFor(() => Model<ProviderViewModel>(page).ProviderSeriesByAlphabet.Count > 0);
+            List<Border> tiles = Tiles(Element<LongListSelector>(page, "ProviderAllSeriesList"));
+            Border a = tiles.Single(t => Letter(t) == "a"), s = tiles.Single(t => Letter(t) == "s");
+            Assert.False(a.IsHitTestVisible);
+            Assert.Same(Application.Current.Resources["PhoneChromeBrush"], a.Background);
+            Assert.Same(Application.Current.Resources["PhoneDisabledBrush"], ((TextBlock)a.Child).Foreground);
+            Assert.True(s.IsHitTestVisible);
+            Assert.Same(Application.Current.Resources["PhoneAccentBrush"], s.Background);
 
             int since = Navigations;
-            host.OnUi(() => list.TapItem(expired, new TextBlock()));
-            host.OnUi(() => list.TapItem(expired, new Image()));
-            host.OnUi(() => list.TapItem(0, new TextBlock()));
+            Tap(expired, false);
+            Tap(expired, true);
+            Tap(Row(list, 0), false);
             ProductionPage production = host.Shown<ProductionPage>();
             Assert.Equal(Item<ProductionEntity>(list, 0).EntityId, Model<ProductionViewModel>(production).PreLoadedData.EntityId);
             Assert.Single(NavigationsSince(since));
@@ -525,9 +625,7 @@ namespace Tests
             ProviderPage provider = OpenProvider("Northwind TV");
             ListBox categories = Element<ListBox>(provider, "ProviderCategoriesList");
             host.WaitFor(() => categories.Items.Count > 0);
-            int drama = IndexOf(categories, item => ((FacetEntity)item).Name == "Drama");
-
-            host.OnUi(() => categories.TapItem(drama, new TextBlock()));
+            Tap(Row(categories, IndexOf(categories, item => ((FacetEntity)item).Name == "Drama")), false);
             ProviderSubPage page = host.Shown<ProviderSubPage>();
             Assert.Equal("/Pages/ProviderSubPage.xaml?Title=Drama", NavigationsSince(0).Last());
             ProviderSubViewModel model = Model<ProviderSubViewModel>(page);
@@ -535,22 +633,22 @@ namespace Tests
             Assert.Equal("DRAMA", model.Title);
             ListBox productions = Element<ListBox>(page, "ProductionList");
             Assert.Equal(12, Count(productions));
-            Assert.All(Items<ProductionEntity>(productions), p => Assert.Contains(p.ProductionSeries.EntityId, new[] { "series-harbour", "series-fjord" }));
-            var shows = (IEnumerable<Group<SeriesEntity>>)Element<LongListSelector>(page, "AllSeriesList").ItemsSource;
-            Assert.Equal(new[] { "h", "s" }, shows.Where(g => g.Any()).Select(g => g.Key));
+            Assert.All(Titles(productions), title => Assert.Contains(title, new[] { "Harbour Street", "Silent Fjord" }));
+            var shows = Element<LongListSelector>(page, "AllSeriesList");
+            Assert.Equal(new[] { "h", "s" }, Tiles(shows).Where(t => t.IsHitTestVisible).Select(Letter));
 
-            SeriesEntity harbour = shows.SelectMany(g => g).Single(se => se.Name == "Harbour Street");
-            host.OnUi(() => Element<LongListSelector>(page, "AllSeriesList").SelectedItem = harbour);
+            SeriesEntity harbour = ((IEnumerable<Group<SeriesEntity>>)shows.ItemsSource).SelectMany(g => g).Single(se => se.Name == "Harbour Street");
+            Tap(Row(shows, harbour), false);
             SeriesPage series = host.Shown<SeriesPage>();
             Assert.Equal("series-harbour", Model<SeriesViewModel>(series).PreLoadedData.EntityId);
             Back(page);
 
-            host.OnUi(() => productions.TapItem(0, new TextBlock()));
+            Tap(Row(productions, 0), false);
             host.Shown<ProductionPage>();
             Back(page);
 
             int since = Navigations;
-            host.OnUi(() => productions.TapItem(0, new Image()));
+            Tap(Row(productions, 0), true);
             Plays(since, SmoothPlayerPage);
         }
 
@@ -560,16 +658,14 @@ namespace Tests
             ProviderPage provider = OpenProvider("Northwind TV");
             ListBox channels = Element<ListBox>(provider, "ProviderChannelsList");
             host.WaitFor(() => channels.Items.Count > 0);
-            int kids = IndexOf(channels, item => ((ChannelEntity)item).Name == "Northwind Kids");
-
-            host.OnUi(() => channels.TapItem(kids, new TextBlock()));
+            Tap(Row(channels, IndexOf(channels, item => ((ChannelEntity)item).Name == "Northwind Kids")), false);
             ProviderSubPage page = host.Shown<ProviderSubPage>();
             ProviderSubViewModel model = Model<ProviderSubViewModel>(page);
             host.WaitFor(() => model.AllSeriesItems.Count > 0 && model.ProductionsItems.Count > 0);
             Assert.Equal("NORTHWIND KIDS", model.Title);
-            Assert.All(Items<ProductionEntity>(Element<ListBox>(page, "ProductionList")), p => Assert.Equal("chan-northwind-kids", p.ProductionChannel.EntityId));
-            var shows = (IEnumerable<Group<SeriesEntity>>)Element<LongListSelector>(page, "AllSeriesList").ItemsSource;
-            Assert.Equal("Puffin Island", shows.SelectMany(g => g).Single().Name);
+            Assert.All(Titles(Element<ListBox>(page, "ProductionList")), title => Assert.Equal("Puffin Island", title));
+            var shows = Element<LongListSelector>(page, "AllSeriesList");
+            Assert.Equal("Puffin Island", Row(shows, ((IEnumerable<Group<SeriesEntity>>)shows.ItemsSource).SelectMany(g => g).Single()).Title);
         }
 
         [Fact]
@@ -581,7 +677,7 @@ namespace Tests
             var list = Element<LongListSelector>(provider, "ProviderAllSeriesList");
             SeriesEntity news = ((IEnumerable<Group<SeriesEntity>>)list.ItemsSource).SelectMany(g => g).Single(se => se.Name == "Evening News");
 
-            host.OnUi(() => list.SelectedItem = news);
+            Tap(Row(list, news), false);
             SeriesPage page = host.Shown<SeriesPage>();
             Assert.Equal("/Pages/SeriesPage.xaml?SelectedPivotItem=SeriesProductionsPivotItem", NavigationsSince(0).Last());
             var pivot = Element<Pivot>(page, "SeriesPivotControl");
@@ -659,7 +755,11 @@ namespace Tests
             Assert.Equal("EVENING NEWS", model.SeriesName);
             Assert.Equal("The day's news in twenty minutes.", model.PreLoadedData.Description);
             Assert.Equal(14, Count(episodes));
-            Assert.Equal("Evening News, episode 14", Item<ProductionEntity>(episodes, 0).Name);
+            // The series page's own row: the episode's thumbnail and name.
+            DependencyObject episode = null;
+            host.OnUi(() => episode = episodes.ItemContainerGenerator.ContainerFromIndex(0));
+            Assert.Equal("Evening News, episode 14", Within(episode).OfType<TextBlock>().Single().Text);
+            Assert.EndsWith("/img/series-news-ep14-320x180.png", Within(episode).OfType<ThumbnailControl>().Single().Source);
 
             int shown;
             lock (WebBrowserTask.Shown) shown = WebBrowserTask.Shown.Count;
@@ -668,7 +768,7 @@ namespace Tests
 
             int before = server.RequestLog.Length;
             int since = Navigations;
-            host.OnUi(() => episodes.TapItem(0, new TextBlock()));
+            host.OnUi(() => Within(episode).OfType<TextBlock>().Single().RaiseTap());
             ProductionPage production = host.Shown<ProductionPage>();
             Assert.Equal("/Pages/ProductionPage.xaml?SeriesPageNavigationEnabled=false", NavigationsSince(since).Single());
             Assert.False(Model<ProductionViewModel>(production).SeriesPageNavigationEnabled);
@@ -676,7 +776,7 @@ namespace Tests
             Back(page);
 
             since = Navigations;
-            host.OnUi(() => episodes.TapItem(0, new Image()));
+            host.OnUi(() => Within(episode).OfType<Image>().First().RaiseTap());
             Plays(since, PlayerPage);
         }
 
@@ -758,22 +858,22 @@ namespace Tests
             Assert.Contains(RequestsSince(before), r => r.StartsWith("GET /eapi/1.0/fi/series?") && r.Contains("q=harbour%20street&"));
             ListBox series = Element<ListBox>(page, "SearchSeriesList");
             ListBox productions = Element<ListBox>(page, "SearchProductionsList");
-            Assert.Equal("Harbour Street", Items<SeriesEntity>(series).Single().Name);
+            Assert.Equal(new[] { "Harbour Street" }, Titles(series));
             Assert.Equal(8, Count(productions));
             Assert.Equal(SearchViewModel.SeriesPivotItemIndex, model.SelectedPivotItemIndex);
 
-            host.OnUi(() => series.TapItem(0, new TextBlock()));
+            Tap(Row(series, 0), false);
             SeriesPage seriesPage = host.Shown<SeriesPage>();
             Assert.Equal("series-harbour", Model<SeriesViewModel>(seriesPage).PreLoadedData.EntityId);
             Back(page);
 
-            host.OnUi(() => productions.TapItem(0, new TextBlock()));
+            Tap(Row(productions, 0), false);
             ProductionPage production = host.Shown<ProductionPage>();
             Assert.Equal("series-harbour-ep8", Model<ProductionViewModel>(production).PreLoadedData.EntityId);
             Back(page);
 
             int since = Navigations;
-            host.OnUi(() => productions.TapItem(0, new Image()));
+            Tap(Row(productions, 0), true);
             Plays(since, SmoothPlayerPage);
         }
 
@@ -866,20 +966,20 @@ namespace Tests
             MyShowsPage page = host.Shown<MyShowsPage>();
             ListBox list = Element<ListBox>(page, "WatchedProductionsList");
 
-            Assert.Equal(new[] { "series-news-ep2", "prod-old-reel", "series-puffin-ep1", "series-news-ep1" },
-                Items<WatchedProductionEntity>(list).Select(p => p.EntityId));
+            Assert.Equal(new[] { "Evening News", "The Old Reel", "Puffin Island", "Evening News" }, Titles(list));
+            Assert.True(Row(list, 1).Expired);
 
             int since = Navigations;
-            host.OnUi(() => list.TapItem(1, new Image()));
-            host.OnUi(() => list.TapItem(1, new TextBlock()));
-            host.OnUi(() => list.TapItem(2, new TextBlock()));
+            Tap(Row(list, 1), true);
+            Tap(Row(list, 1), false);
+            Tap(Row(list, 2), false);
             ProductionPage production = host.Shown<ProductionPage>();
             Assert.Equal("series-puffin-ep1", Model<ProductionViewModel>(production).PreLoadedData.EntityId);
             Assert.Single(NavigationsSince(since));
             Back(page);
 
             since = Navigations;
-            host.OnUi(() => list.TapItem(0, new Image()));
+            Tap(Row(list, 0), true);
             Plays(since, PlayerPage);
         }
     }
