@@ -9,7 +9,6 @@ using System.Windows.Media;
 using MediaApiServer;
 using Microsoft.Devices;
 using Microsoft.Phone.Net.NetworkInformation;
-using Microsoft.Phone.Shell;
 using Microsoft.Web.Media.SmoothStreaming;
 using Nokia.InAppAnalytics;
 using Nokia.Media.Video.MediaApi.Objects;
@@ -275,12 +274,13 @@ public class PlaybackTests : IDisposable
             host.OnUi(() => page.CurrentPosition = TimeSpan.FromSeconds(300));
             host.Frame.PressBack();
             host.Shown<MainPage>();
-            // Earlier apps' histories save themselves when collected: after this only the deactivation writes.
+            // Earlier apps' histories save themselves when collected: after this only the closing writes.
             GC.Collect();
             GC.WaitForPendingFinalizers();
             using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
                 if (store.FileExists("WatchedProductionHistory.xml")) store.DeleteFile("WatchedProductionHistory.xml");
-            host.OnUi(() => PhoneApplicationService.Current.RaiseDeactivated());
+            host.Frame.PressBack();
+            host.WaitFor(() => host.Ended.Count > 0);
         }
 
         // A new start reads the history from the file again.

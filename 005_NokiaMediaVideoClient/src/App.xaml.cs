@@ -203,6 +203,10 @@ namespace Nokia.Media.VideoClient
         private void Application_Closing(object sender, ClosingEventArgs e)
         {
             TvvAnalyticsInstance.Stop(currentScreen);            
+            if (WatchedProductionHistory != null)
+            {
+                WatchedProductionHistory.Dispose();
+            }
         }
         #region Private methods
         // Code to execute if a navigation fails
