@@ -296,7 +296,7 @@ namespace Nokia.Media.VideoClient.Resources.Localization {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Expires in {0} days.
+        ///   Looks up a localized string similar to Expires in {0}.
         /// </summary>
         public static string GeneralExpiresInLabel {
             get {
@@ -1028,7 +1028,7 @@ namespace Nokia.Media.VideoClient.Resources.Localization {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Duration: &lt;x&gt; min.
+        ///   Looks up a localized string similar to Duration: {0}.
         /// </summary>
         public static string ProductionPageDurationLabel {
             get {
