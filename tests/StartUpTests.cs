@@ -2,6 +2,7 @@ using System;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 using MediaApiServer;
 using Microsoft.Phone.Shell;
 using Microsoft.Phone.Tasks;
@@ -13,6 +14,7 @@ using Nokia.Media.VideoClient;
 using Nokia.Media.VideoClient.Common;
 using Nokia.Media.VideoClient.Models;
 using Nokia.Media.VideoClient.Pages;
+using Nokia.Media.VideoClient.Resources.Localization;
 using Nokia.Media.VideoClient.ViewModels;
 using Xunit;
 
@@ -110,7 +112,14 @@ namespace Tests
                 OptionalUpdateSettings stored = null;
                 Assert.False(settings.TryReadSettings(OptionalUpdateSettings.OptionalUpdateSettingsKey, ref stored));
 
-                host.OnUi(() => ((UIElement)notice.FindName("ContinueButton")).RaiseTap());
+                host.OnUi(() =>
+                {
+                    Assert.Equal(new[] { "VIDEO CONTENT CHANNELS", "UPDATE", "To continue playing content you must update to the latest version of VIDEO CONTENT CHANNELS.", "Click Update to continue." },
+                        new[] { "ApplicationTitle", "PageTitle", "UpdateInfo1Label", "UpdateInfo2Label" }.Select(n => ((TextBlock)notice.FindName(n)).Text));
+                    var button = (Button)notice.FindName("ContinueButton");
+                    Assert.Equal("CONTINUE", button.Content);
+                    button.RaiseTap();
+                });
                 Assert.Equal("Applications (this app)", MarketplaceDetailTask.Shown.Last());
             }
         }
@@ -155,7 +164,23 @@ namespace Tests
                     return;
                 }
                 var terms = host.Shown<FirstTimePage>();
-                host.OnUi(() => ((System.Windows.Controls.Panel)terms.FindName("ButtonGrid")).Children[0].RaiseTap());
+                lock (WebBrowserTask.Shown) WebBrowserTask.Shown.Clear();
+                host.OnUi(() =>
+                {
+                    Func<string, string> text = name => ((TextBlock)terms.FindName(name)).Text;
+                    Assert.Equal("Welcome to Video Content Channels", text("FirstTimeWelcomeTitle"));
+                    Assert.Equal(new[] { ClientResources.FirstTimePageFirstParagraphLabel, ClientResources.FirstTimePageSecondParagraphLabel, ClientResources.FirstTimePageThirdParagraphLabel },
+                        new[] { "First", "Second", "Third" }.Select(n => text("ServiceTerms" + n + "Paragraph")));
+                    var links = new[] { "LearnMoreOnlineHyperlink", "NokiaServiceTermsHyperlink", "PrivacyPolicyHyperlink" }.Select(n => (HyperlinkButton)terms.FindName(n)).ToList();
+                    Assert.Equal(new object[] { "LEARN MORE ONLINE", "SERVICE TERMS", "PRIVACY POLICY" }, links.Select(l => l.Content));
+                    links.ForEach(l => l.RaiseClick());
+                    var accept = (Button)((Panel)terms.FindName("ButtonGrid")).Children[0];
+                    Assert.Equal("ACCEPT", accept.Content);
+                    accept.RaiseTap();
+                });
+                lock (WebBrowserTask.Shown)
+                    Assert.Equal(new[] { "LearnMoreOnlineURL", "NokiaServiceTermsURL", "PrivacyPolicyURL" }.Select(k => new Uri(App.Configuration.Section("FirstTimeAndSettings")[k])),
+                        WebBrowserTask.Shown);
                 host.Shown<MainPage>();
                 Assert.Equal("1.0", settings.ReadSettings<string>("LastAcceptedVersion"));
                 Assert.Empty(host.Frame.BackStack);
