@@ -109,6 +109,8 @@ namespace Tests
                     Assert.Equal("OFF", Text(page, "NotificationsStatusLabel"));
                     Assert.Equal("ON", Text(page, "UsageDataStatusLabel"));
                     Assert.Equal("VERSION " + AppVersion.ClientVersion(), Text(page, "VersionLabel"));
+                    Assert.Equal(new[] { "video content channels", "SETTINGS", "NOTIFICATIONS", "USAGE DATA", "FEEDBACK", "Help us to make the app better, send us your feedback.", "ABOUT" },
+                        new[] { "ApplicationTitle", "PageTitle", "NotificationsLabel", "UsageDataLabel", "FeedbackLabel", "FeedbackDescription", "AboutLabel" }.Select(n => Text(page, n)));
                 });
             }
         }
@@ -140,9 +142,12 @@ namespace Tests
                 var page = Via<NotificationsSettingsPage>(host, settings, "Notifications");
                 host.OnUi(() =>
                 {
+                    Assert.Equal(new[] { "SETTINGS", "NOTIFICATIONS", "Notification setting will allow you to be notified when a new episodes become available." },
+                        new[] { "ApplicationTitle", "PageTitle", "NotificationsWarningTitle" }.Select(n => Text(page, n)));
                     var toggle = Find<ToggleSwitch>(page, "NotificationsToggleSwitch");
                     Assert.True(toggle.IsChecked);
                     toggle.IsChecked = false;
+                    Assert.Equal("OFF", toggle.Content);
                 });
                 Assert.False(Stored(Warning));
                 host.OnUi(() => host.Frame.PressBack());
@@ -166,10 +171,16 @@ namespace Tests
                 var page = Via<UsageDataSettingsPage>(host, settings, "UsageData");
                 host.OnUi(() =>
                 {
+                    Assert.Equal(new[] { "SETTINGS", "Usage data setting", "Allow us to use your personal data to improve your future use of our services and will allow us to contact you with related service announcements." },
+                        new[] { "ApplicationTitle", "PageTitle", "UsageDataDescription" }.Select(n => Text(page, n)));
                     var toggle = Find<ToggleSwitch>(page, "UsageDataToggleSwitch");
                     Assert.True(toggle.IsChecked);
                     toggle.IsChecked = false;
+                    Assert.Equal("OFF", toggle.Content);
+                    Assert.Equal("PRIVACY POLICY", Find<ButtonBase>(page, "PrivacyPolicyHyperlink").Content);
+                    Tap(page, "PrivacyPolicyHyperlink");
                 });
+                lock (WebBrowserTask.Shown) Assert.Equal(new Uri(Ini["PrivacyPolicyURL"]), WebBrowserTask.Shown.Last());
                 Assert.False(Stored(UsageData));
                 host.OnUi(() => host.Frame.PressBack());
                 host.WaitFor(() => host.Frame.Content == settings && Text(settings, "UsageDataStatusLabel") == "OFF");
@@ -259,11 +270,18 @@ namespace Tests
             using (var host = new AppHost())
             {
                 var settings = host.Open<SettingsPage>(Settings);
-                host.OnUi(() => Tap(settings, "HelpAndSupport"));
+                host.OnUi(() =>
+                {
+                    Assert.Equal("HELP & SUPPORT", Find<ButtonBase>(settings, "HelpAndSupport").Content);
+                    Tap(settings, "HelpAndSupport");
+                });
                 var about = Via<AboutPage>(host, settings, "About");
                 host.OnUi(() =>
                 {
-                    Assert.Equal("Video Content Channels version " + AppVersion.ClientVersion(), Text(about, "ApplicationTitleAndVersion"));
+                    Assert.Equal(new[] { "SETTINGS", "ABOUT", "Video Content Channels version " + AppVersion.ClientVersion(), "Copyright notice and trademarks." },
+                        new[] { "ApplicationTitle", "PageTitle", "ApplicationTitleAndVersion", "CopyrightNotice" }.Select(n => Text(about, n)));
+                    Assert.Equal(new object[] { "SERVICE TERMS", "PRIVACY POLICY", "For enquiries & feedback, please see the support website" },
+                        new[] { "NokiaServiceTerms", "NokiaPrivacyPolicy", "TechnicalSupport" }.Select(n => Find<ButtonBase>(about, n).Content));
                     foreach (string link in new[] { "NokiaServiceTerms", "NokiaPrivacyPolicy", "TechnicalSupport" })
                         Tap(about, link);
                 });
