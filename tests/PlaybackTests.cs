@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using MediaApiServer;
 using Microsoft.Devices;
 using Microsoft.Phone.Net.NetworkInformation;
@@ -65,12 +66,18 @@ public class PlaybackTests : IDisposable
 
     private static MediaElement Player(PlayerPage page) => (MediaElement)page.FindName("Player");
 
+    private static string Logo(VideoPlayerPageBase page) => ((BitmapImage)((Image)page.FindName("ProviderLogo")).Source).UriSource.AbsoluteUri;
+
     private static T Get<T>(AppHost host, Func<T> read)
     {
         T value = default(T);
         host.OnUi(() => value = read());
         return value;
     }
+
+    // The visibility of the dialog's secondary message, checkbox and cancel button.
+    private static Visibility[] Shown(MessageDialog dialog) =>
+        new[] { "DialogSecondaryMessage", "DialogCheckbox", "CancelButton" }.Select(n => ((UIElement)dialog.FindName(n)).Visibility).ToArray();
 
     [Fact]
     public void ClearMediaPlaysFromItsAddressWithTheProviderLogoAnalyticsAndAHubEntry()
@@ -81,7 +88,8 @@ public class PlaybackTests : IDisposable
         PlayerPage page = Playing(host);
 
         Assert.Equal(production.ProductionMedia.Url, Player(page).Source.AbsoluteUri);
-        Assert.Equal("http://127.0.0.1:8080/img/prov-northwind-176x99.png", PlayerViewModel.ProviderLogoUri);
+        Assert.Equal("http://127.0.0.1:8080/img/prov-northwind-176x99.png", Logo(page));
+        Assert.Equal(ClientResources.PlayerPageAdvertisementLoadingLabel, ((TextBlock)page.FindName("AdvertisementLoading")).Text);
         host.WaitFor(() => AppHost.NewestAnalyticsBundle().Contains("mediaStreamOpen"));
         foreach (string detail in new[] { "territoryFeaturedScreen", "series-news-ep3", "prov-northwind", "chan-northwind-one", "series-news-season-1", "WirelessNetwork" })
             Assert.Contains(detail, AppHost.NewestAnalyticsBundle());
@@ -123,6 +131,7 @@ public class PlaybackTests : IDisposable
         Assert.Equal(seconds[1] - 7, seconds[2], 3);
         Assert.Equal(900, seconds[3], 3); // three quarters of the slider, of 20 minutes
         Assert.Equal(MediaElementState.Paused, player.CurrentState);
+        Assert.Equal(new[] { "15:00", "20:00" }, Get(host, () => new[] { "CurrentTime", "TotalTime" }.Select(n => ((TextBlock)part(n)).Text).ToArray()));
 
         host.OnUi(() => part("PlayPause").RaiseTap());
         host.WaitFor(() => page.CurrentPosition.TotalSeconds > 900);
@@ -176,6 +185,7 @@ public class PlaybackTests : IDisposable
         NetworkInterface.NetworkInterfaceType = network;
         OpenPlayer(host, production);
         SmoothPlayerPage page = host.Shown<SmoothPlayerPage>();
+        Assert.Equal("http://127.0.0.1:8080/img/prov-northwind-176x99.png", Logo(page));
         var player = (SmoothStreamingMediaElement)page.FindName("SmoothStreamingPlayer");
         host.WaitFor(() => player.CurrentState == SmoothStreamingMediaElementState.Playing);
         Assert.Equal("GET /ss/series-harbour-ep1.ism/QualityLevels(" + bitrate + ")/Fragments(video=0)",
@@ -197,10 +207,11 @@ public class PlaybackTests : IDisposable
         server.ClearRequestLog();
         NetworkInterface.NetworkInterfaceType = network;
         OpenPlayer(host, production);
-        MessageDialogModel dialog = main.DialogService.MessageDialog.DialogModel;
-        host.WaitFor(() => dialog.IsVisible);
+        var dialog = (MessageDialog)main.DialogService.MessageDialog;
+        host.WaitFor(() => dialog.DialogModel.IsVisible);
         Assert.Same(main, host.Frame.Content);
-        Assert.Equal(ClientResources.PlayerPageUnableToPlayTitle, dialog.Title);
+        Assert.Equal(ClientResources.PlayerPageUnableToPlayTitle, Get(host, () => ((TextBlock)dialog.FindName("DialogTitle")).Text));
+        Assert.Equal(new[] { Visibility.Collapsed, Visibility.Collapsed, Visibility.Collapsed }, Get(host, () => Shown(dialog)));
         Assert.Contains(server.RequestLog, r => r.StartsWith(request));
         Assert.False(Get(host, () => App.WatchedProductionHistory.Contains(new WatchedProductionEntity(production))));
     }
@@ -225,7 +236,8 @@ public class PlaybackTests : IDisposable
             host.OnUi(() =>
             {
                 Assert.Equal(new object[] { ClientResources.CellularNetworkWarningTitle, ClientResources.GeneralContinueButtonLabel, ClientResources.GeneralGoBackButtonLabel },
-                    new[] { dialog.DialogModel.Title, ((Button)dialog.FindName("ConfirmButton")).Content, ((Button)dialog.FindName("CancelButton")).Content });
+                    new[] { ((TextBlock)dialog.FindName("DialogTitle")).Text, ((Button)dialog.FindName("ConfirmButton")).Content, ((Button)dialog.FindName("CancelButton")).Content });
+                Assert.Equal(new[] { Visibility.Collapsed, Visibility.Visible, Visibility.Visible }, Shown(dialog));
                 ((CheckBox)dialog.FindName("DialogCheckbox")).IsChecked = answer == "tick and continue";
                 ((UIElement)dialog.FindName(answer == "go back" ? "CancelButton" : "ConfirmButton")).RaiseTap();
             });
