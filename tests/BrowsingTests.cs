@@ -238,7 +238,8 @@ namespace Tests
             Assert.Equal(server.Catalogue.Featured, featured.Select(p => p.EntityId));
             List<ProviderEntity> providers = Items<ProviderEntity>(Element<ListBox>(page, "ProvidersList"));
             Assert.Equal(new[] { "Archive Vault", "Indie Screen", "Northwind TV" }, providers.Select(p => p.Name));
-            Assert.Equal(string.Empty, Model<MainViewModel>(page).ProvidersErrorMessage);
+            Assert.Equal(string.Empty, Element<TextBlock>(page, "ProvidersListErrorText").Text);
+            Assert.Equal(ClientResources.MainPageProvidersTitle, Element<PanoramaItem>(page, "ProvidersPanoramaItem").Header);
         }
 
         [Fact]
@@ -329,7 +330,7 @@ namespace Tests
             Assert.Equal("Evening News, episode 2", Element<TextBlock>(page, "FirstWatchedProductionName").Text);
             Assert.Equal("Puffin Island, episode 1", Element<TextBlock>(page, "SecondWatchedProductionName").Text);
             Assert.Equal("The Old Reel", Element<TextBlock>(page, "ThirdWatchedProductionName").Text);
-            Assert.True(Model<MainViewModel>(page).MoreWatchedProductionHistoryItemsAvailable);
+            Assert.Equal(Visibility.Visible, Element<UIElement>(page, "MoreWatchedProductionItemsTiltingContainer").Visibility);
 
             int since = Navigations;
             host.OnUi(() => Element<UIElement>(page, "MoreWatchedProductionItems").RaiseTap());
@@ -337,7 +338,8 @@ namespace Tests
             Assert.Equal("/Pages/MyShowsPage.xaml?SelectedPivotItem=WatchedShowsPivotItem", NavigationsSince(since).Single());
             Back(page);
 
-            // The third has expired: it is shown but not played.
+            // The third has expired: it is shown, dimmed, but not played.
+            Assert.Same(Application.Current.Resources["DimmedSecondAndThirdWatchedProductionHistoryItemTitleStyle"], Element<TextBlock>(page, "ThirdWatchedProductionName").Style);
             since = Navigations;
             int before = server.RequestLog.Length;
             host.OnUi(() => Element<Button>(page, "ThirdWatchedProductionHistoryItemThumbnailTiltingContainer").RaiseClick());
@@ -372,8 +374,8 @@ namespace Tests
             MainViewModel model = Model<MainViewModel>(page);
             host.WaitFor(() => model.TerritoryFeaturedProductionsErrorMessage != string.Empty && model.ProvidersErrorMessage != string.Empty);
 
-            Assert.Equal(ClientResources.GeneralFetchingErrorLabel, model.TerritoryFeaturedProductionsErrorMessage);
-            Assert.Equal(ClientResources.GeneralFetchingErrorLabel, model.ProvidersErrorMessage);
+            Assert.Equal(ClientResources.GeneralFetchingErrorLabel, Element<TextBlock>(page, "TerritoryFeaturedProductionsListErrorText").Text);
+            Assert.Equal(ClientResources.GeneralFetchingErrorLabel, Element<TextBlock>(page, "ProvidersListErrorText").Text);
             Assert.Equal(1, dialogs());
             Assert.Equal(ClientResources.GeneralNoConnectionErrorTitle, page.DialogService.MessageDialog.DialogModel.Title);
         }
