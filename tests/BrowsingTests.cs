@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -692,13 +693,18 @@ namespace Tests
             ProductionViewModel model = Model<ProductionViewModel>(page);
             host.WaitFor(() => model.SeriesInfoAvailable);
 
-            Assert.Equal("PUFFIN ISLAND", model.ProductionTitle);
+            Assert.Equal("PUFFIN ISLAND", Element<TextBlock>(page, "ProductionName").Text);
             Assert.Equal("series-puffin", model.Series.EntityId);
+            Assert.Equal(Visibility.Visible, Element<UIElement>(page, "ProductionSeriesLinkWrapper").Visibility);
             Assert.Equal("Season 1, " + string.Format(ClientResources.GeneralProductionLabel, 1) + ", " + string.Format(ClientResources.GeneralMinutesInclusion, 10),
-                model.ProductionInfo);
+                Element<TextBlock>(page, "ProductionInfo").Text);
             Assert.NotEmpty(model.ProductionExpiryInfo);
-            Assert.NotEmpty(model.ProductionDurationInfo);
-            Assert.NotEmpty(model.ProductionReleaseDateInfo);
+            Assert.Equal(model.ProductionExpiryInfo, Element<TextBlock>(page, "ProductionExpiryInfo").Text);
+            Assert.Equal("Episode 1 of Puffin Island. Cartoon adventures of a young puffin.", Element<TextBlock>(page, "ProductionDescription").Text);
+            Assert.Equal(string.Format(ClientResources.ProductionPageDurationLabel, string.Format(ClientResources.GeneralMinutesInclusion, 10)),
+                Element<TextBlock>(page, "ProductionDurationInfo").Text);
+            Assert.Equal(string.Format(ClientResources.ProductionPageAiredOnLabel, new DateTime(2013, 3, 1).ToString(ProductionViewModel.ReleaseDatePattern, CultureInfo.CurrentUICulture)),
+                Element<TextBlock>(page, "ProductionReleaseDateInfo").Text);
 
             host.OnUi(() => Element<UIElement>(page, "ProductionSeriesLink").RaiseTap());
             SeriesPage series = host.Shown<SeriesPage>();
@@ -717,7 +723,7 @@ namespace Tests
             ListBox featured = Element<ListBox>(main, "TerritoryFeaturedProductionsList");
             host.OnUi(() => featured.TapItem(IndexOf(featured, item => ((ProductionEntity)item).EntityId == "prod-long-winter"), new TextBlock()));
             ProductionPage page = host.Shown<ProductionPage>();
-            Assert.False(Model<ProductionViewModel>(page).SeriesInfoAvailable);
+            Assert.Equal(Visibility.Collapsed, Element<UIElement>(page, "ProductionSeriesLinkWrapper").Visibility);
 
             var thumbnail = Element<FrameworkElement>(page, "ProductionThumbnail");
             int since = Navigations;
