@@ -391,7 +391,8 @@ namespace Tests
             host.WaitFor(() => model.FeaturedProduction != null && model.ProviderSeriesByAlphabet.Count > 0 && model.ProviderChannels.Count > 0);
 
             Assert.Equal("series-harbour-ep8", model.FeaturedProduction.EntityId);
-            Assert.True(model.MoreFeaturedProductionsItemsAvailable);
+            Assert.Equal("NORTHWIND TV", Element<Pivot>(page, "ProviderPivotControl").Title);
+            Assert.Equal(Visibility.Visible, Element<UIElement>(page, "MoreProviderFeaturedProductionsLink").Visibility);
             Assert.Equal(33, Count(Element<ListBox>(page, "ProviderProductionsList")));
             Assert.Equal(new[] { "Drama", "Kids", "Music", "News" }, Items<FacetEntity>(Element<ListBox>(page, "ProviderCategoriesList")).Select(c => c.Name));
             Assert.Equal(new[] { "Northwind One", "Northwind Kids" }, Items<ChannelEntity>(Element<ListBox>(page, "ProviderChannelsList")).Select(c => c.Name));
@@ -424,11 +425,11 @@ namespace Tests
             ProviderViewModel model = Model<ProviderViewModel>(page);
             host.WaitFor(() => model.ProviderSeriesByAlphabetErrorMessage != null);
 
-            Assert.Equal(ClientResources.GeneralNoContentErrorLabel, model.ProviderProductionsErrorMessage);
-            Assert.Equal(ClientResources.GeneralNoContentErrorLabel, model.ProviderSeriesByAlphabetErrorMessage);
+            Assert.Equal(ClientResources.GeneralNoContentErrorLabel, Element<TextBlock>(page, "ProviderProductionsListErrorText").Text);
+            Assert.Equal(ClientResources.GeneralNoContentErrorLabel, Element<TextBlock>(page, "ProviderAllSeriesErrorText").Text);
             Assert.Empty(Element<ListBox>(page, "ProviderProductionsList").Items);
             Assert.Null(model.FeaturedProduction);
-            Assert.False(model.MoreFeaturedProductionsItemsAvailable);
+            Assert.Equal(Visibility.Collapsed, Element<UIElement>(page, "MoreProviderFeaturedProductionsLink").Visibility);
         }
 
         [Fact]
@@ -442,6 +443,7 @@ namespace Tests
             lock (WebBrowserTask.Shown) shown = WebBrowserTask.Shown.Count;
             host.OnUi(() => Element<UIElement>(page, "FeaturedProviderImage").RaiseTap());
             lock (WebBrowserTask.Shown) Assert.Equal(new Uri(server.Settings.RootUrl + "/web/prov-northwind.html"), WebBrowserTask.Shown.Skip(shown).Single());
+            Assert.Equal(new Uri(server.Settings.RootUrl + "/web/prov-northwind.html"), Element<HyperlinkButton>(page, "FeatureProviderLink").NavigateUri);
 
             var thumbnail = Element<FrameworkElement>(page, "FeaturedProductionThumbnail");
             int since = Navigations;
@@ -459,10 +461,9 @@ namespace Tests
             host.OnUi(() => Element<HyperlinkButton>(provider, "MoreProviderFeaturedProductionsLink").RaiseClick());
             ProviderFeaturedPage page = host.Shown<ProviderFeaturedPage>();
             Assert.Equal("/Pages/ProviderFeaturedPage.xaml?providerEntityId=prov-northwind", NavigationsSince(0).Last());
-            ProviderFeaturedViewModel model = Model<ProviderFeaturedViewModel>(page);
             ListBox list = Element<ListBox>(page, "FeaturedProductionsList");
             host.WaitFor(() => list.Items.Count > 0);
-            Assert.Equal("NORTHWIND TV", model.ProviderName);
+            Assert.Equal("NORTHWIND TV", Element<Pivot>(page, "ProviderFeaturedProductionsPivotControl").Title);
             Assert.Equal(server.Catalogue.Provider("prov-northwind").Featured, Items<ProductionEntity>(list).Select(p => p.EntityId));
 
             // The concert comes without its protection: it is fetched before its page opens.
@@ -535,7 +536,7 @@ namespace Tests
             Assert.Equal("/Pages/ProviderSubPage.xaml?Title=Drama", NavigationsSince(0).Last());
             ProviderSubViewModel model = Model<ProviderSubViewModel>(page);
             host.WaitFor(() => model.AllSeriesItems.Count > 0 && model.ProductionsItems.Count > 0);
-            Assert.Equal("DRAMA", model.Title);
+            Assert.Equal("DRAMA", Element<Pivot>(page, "ProductionsPivotControl").Title);
             ListBox productions = Element<ListBox>(page, "ProductionList");
             Assert.Equal(12, Count(productions));
             Assert.All(Items<ProductionEntity>(productions), p => Assert.Contains(p.ProductionSeries.EntityId, new[] { "series-harbour", "series-fjord" }));
@@ -569,7 +570,7 @@ namespace Tests
             ProviderSubPage page = host.Shown<ProviderSubPage>();
             ProviderSubViewModel model = Model<ProviderSubViewModel>(page);
             host.WaitFor(() => model.AllSeriesItems.Count > 0 && model.ProductionsItems.Count > 0);
-            Assert.Equal("NORTHWIND KIDS", model.Title);
+            Assert.Equal("NORTHWIND KIDS", Element<Pivot>(page, "ProductionsPivotControl").Title);
             Assert.All(Items<ProductionEntity>(Element<ListBox>(page, "ProductionList")), p => Assert.Equal("chan-northwind-kids", p.ProductionChannel.EntityId));
             var shows = (IEnumerable<Group<SeriesEntity>>)Element<LongListSelector>(page, "AllSeriesList").ItemsSource;
             Assert.Equal("Puffin Island", shows.SelectMany(g => g).Single().Name);
