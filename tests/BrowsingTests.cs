@@ -656,12 +656,12 @@ namespace Tests
             var shows = Element<LongListSelector>(provider, "ProviderAllSeriesList");
             host.OnUi(() => shows.SelectedItem = providerModel.ProviderSeriesByAlphabet.SelectMany(g => g).Single(se => se.Name == "Evening News"));
             SeriesPage page = host.Shown<SeriesPage>();
-            SeriesViewModel model = Model<SeriesViewModel>(page);
             ListBox episodes = Element<ListBox>(page, "SeriesProductionsList");
             host.WaitFor(() => episodes.Items.Count > 0);
 
-            Assert.Equal("EVENING NEWS", model.SeriesName);
-            Assert.Equal("The day's news in twenty minutes.", model.PreLoadedData.Description);
+            Assert.Equal("EVENING NEWS", Element<Pivot>(page, "SeriesPivotControl").Title);
+            Assert.Equal("Northwind One", Element<TextBlock>(page, "SeriesChannelInfo").Text);
+            Assert.Equal("The day's news in twenty minutes.", Element<TextBlock>(page, "SeriesDescription").Text);
             Assert.Equal(14, Count(episodes));
             Assert.Equal("Evening News, episode 14", Item<ProductionEntity>(episodes, 0).Name);
 
