@@ -601,7 +601,7 @@ namespace Tests
             SearchPage page = host.Shown<SearchPage>();
             SearchViewModel model = Model<SearchViewModel>(page);
             Assert.Equal("prov-indie", model.SearchContextEntityId);
-            Assert.Equal("INDIE SCREEN", model.SearchContextEntityName);
+            Assert.Equal("INDIE SCREEN", Element<Pivot>(page, "SearchPivotControl").Title);
 
             int before = server.RequestLog.Length;
             Search(page, "the");
@@ -769,7 +769,7 @@ namespace Tests
             ListBox productions = Element<ListBox>(page, "SearchProductionsList");
             Assert.Equal("Harbour Street", Items<SeriesEntity>(series).Single().Name);
             Assert.Equal(8, Count(productions));
-            Assert.Equal(SearchViewModel.SeriesPivotItemIndex, model.SelectedPivotItemIndex);
+            Assert.Equal(SearchViewModel.SeriesPivotItemIndex, Element<Pivot>(page, "SearchPivotControl").SelectedIndex);
 
             host.OnUi(() => series.TapItem(0, new TextBlock()));
             SeriesPage seriesPage = host.Shown<SeriesPage>();
@@ -797,7 +797,7 @@ namespace Tests
             int before = server.RequestLog.Length;
             Search(page, "episode");
             host.WaitFor(() => model.SearchDone);
-            Assert.Equal(ClientResources.SearchPageNoResultsLabel, model.SeriesStatusString);
+            Assert.Equal(ClientResources.SearchPageNoResultsLabel, Element<TextBlock>(page, "SearchSeriesListErrorText").Text);
             Assert.Equal(SearchViewModel.ProductionsPivotItemIndex, Element<Pivot>(page, "SearchPivotControl").SelectedIndex);
             ListBox productions = Element<ListBox>(page, "SearchProductionsList");
             Assert.Equal(35, Count(productions));
@@ -823,8 +823,9 @@ namespace Tests
             string[] sent = RequestsSince(before).Where(r => r.Contains("/eapi/")).ToArray();
             Assert.Equal(2, sent.Length);
             Assert.All(sent, r => Assert.Contains("q=nothing%20like%20this&", r));
-            Assert.Equal(ClientResources.SearchPageNoResultsLabel, model.SeriesStatusString);
-            Assert.Equal(ClientResources.SearchPageNoResultsLabel, model.ProductionsStatusString);
+            Assert.Equal(ClientResources.SearchPageNoResultsLabel, Element<TextBlock>(page, "SearchSeriesListErrorText").Text);
+            Assert.Equal(ClientResources.SearchPageNoResultsLabel, Element<TextBlock>(page, "SearchProductionsListErrorText").Text);
+            Assert.Equal(Visibility.Collapsed, Element<UIElement>(page, "SearchProductionsList").Visibility);
             Assert.Empty(Element<ListBox>(page, "SearchProductionsList").Items);
         }
 
