@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -312,7 +313,8 @@ namespace Tests
             Assert.Equal(new[] { "Harbour Street", "Aurora Concert", "The Long Winter", "Silent Fjord", "Puffin Island", "Lake House" },
                 Titles(Element<ListBox>(page, "TerritoryFeaturedProductionsList")));
             Assert.Equal(new[] { "Archive Vault", "Indie Screen", "Northwind TV" }, Titles(Element<ListBox>(page, "ProvidersList")));
-            Assert.Equal(string.Empty, Model<MainViewModel>(page).ProvidersErrorMessage);
+            Assert.Equal(string.Empty, Element<TextBlock>(page, "ProvidersListErrorText").Text);
+            Assert.Equal(ClientResources.MainPageProvidersTitle, Element<PanoramaItem>(page, "ProvidersPanoramaItem").Header);
         }
 
         [Fact]
@@ -403,7 +405,7 @@ namespace Tests
             Assert.Equal("Evening News, episode 2", Element<TextBlock>(page, "FirstWatchedProductionName").Text);
             Assert.Equal("Puffin Island, episode 1", Element<TextBlock>(page, "SecondWatchedProductionName").Text);
             Assert.Equal("The Old Reel", Element<TextBlock>(page, "ThirdWatchedProductionName").Text);
-            Assert.True(Model<MainViewModel>(page).MoreWatchedProductionHistoryItemsAvailable);
+            Assert.Equal(Visibility.Visible, Element<UIElement>(page, "MoreWatchedProductionItemsTiltingContainer").Visibility);
 
             int since = Navigations;
             host.OnUi(() => Element<UIElement>(page, "MoreWatchedProductionItems").RaiseTap());
@@ -411,7 +413,8 @@ namespace Tests
             Assert.Equal("/Pages/MyShowsPage.xaml?SelectedPivotItem=WatchedShowsPivotItem", NavigationsSince(since).Single());
             Back(page);
 
-            // The third has expired: it is shown but not played.
+            // The third has expired: it is shown, dimmed, but not played.
+            Assert.Same(Application.Current.Resources["DimmedSecondAndThirdWatchedProductionHistoryItemTitleStyle"], Element<TextBlock>(page, "ThirdWatchedProductionName").Style);
             since = Navigations;
             int before = server.RequestLog.Length;
             host.OnUi(() => Element<Button>(page, "ThirdWatchedProductionHistoryItemThumbnailTiltingContainer").RaiseClick());
@@ -446,8 +449,8 @@ namespace Tests
             MainViewModel model = Model<MainViewModel>(page);
             host.WaitFor(() => model.TerritoryFeaturedProductionsErrorMessage != string.Empty && model.ProvidersErrorMessage != string.Empty);
 
-            Assert.Equal(ClientResources.GeneralFetchingErrorLabel, model.TerritoryFeaturedProductionsErrorMessage);
-            Assert.Equal(ClientResources.GeneralFetchingErrorLabel, model.ProvidersErrorMessage);
+            Assert.Equal(ClientResources.GeneralFetchingErrorLabel, Element<TextBlock>(page, "TerritoryFeaturedProductionsListErrorText").Text);
+            Assert.Equal(ClientResources.GeneralFetchingErrorLabel, Element<TextBlock>(page, "ProvidersListErrorText").Text);
             Assert.Equal(1, dialogs());
             Assert.Equal(ClientResources.GeneralNoConnectionErrorTitle, page.DialogService.MessageDialog.DialogModel.Title);
         }
@@ -462,7 +465,8 @@ namespace Tests
             host.WaitFor(() => model.FeaturedProduction != null && model.ProviderSeriesByAlphabet.Count > 0 && model.ProviderChannels.Count > 0);
 
             Assert.Equal("series-harbour-ep8", model.FeaturedProduction.EntityId);
-            Assert.True(model.MoreFeaturedProductionsItemsAvailable);
+            Assert.Equal("NORTHWIND TV", Element<Pivot>(page, "ProviderPivotControl").Title);
+            Assert.Equal(Visibility.Visible, Element<UIElement>(page, "MoreProviderFeaturedProductionsLink").Visibility);
             Assert.Equal(33, Count(Element<ListBox>(page, "ProviderProductionsList")));
             Assert.Equal(new[] { "Drama", "Kids", "Music", "News" }, Titles(Element<ListBox>(page, "ProviderCategoriesList")));
             Assert.Equal(new[] { "Northwind One", "Northwind Kids" }, Titles(Element<ListBox>(page, "ProviderChannelsList")));
@@ -501,11 +505,11 @@ namespace Tests
             ProviderViewModel model = Model<ProviderViewModel>(page);
             host.WaitFor(() => model.ProviderSeriesByAlphabetErrorMessage != null);
 
-            Assert.Equal(ClientResources.GeneralNoContentErrorLabel, model.ProviderProductionsErrorMessage);
-            Assert.Equal(ClientResources.GeneralNoContentErrorLabel, model.ProviderSeriesByAlphabetErrorMessage);
+            Assert.Equal(ClientResources.GeneralNoContentErrorLabel, Element<TextBlock>(page, "ProviderProductionsListErrorText").Text);
+            Assert.Equal(ClientResources.GeneralNoContentErrorLabel, Element<TextBlock>(page, "ProviderAllSeriesErrorText").Text);
             Assert.Empty(Element<ListBox>(page, "ProviderProductionsList").Items);
             Assert.Null(model.FeaturedProduction);
-            Assert.False(model.MoreFeaturedProductionsItemsAvailable);
+            Assert.Equal(Visibility.Collapsed, Element<UIElement>(page, "MoreProviderFeaturedProductionsLink").Visibility);
         }
 
         [Fact]
@@ -519,6 +523,7 @@ namespace Tests
             lock (WebBrowserTask.Shown) shown = WebBrowserTask.Shown.Count;
             host.OnUi(() => Element<UIElement>(page, "FeaturedProviderImage").RaiseTap());
             lock (WebBrowserTask.Shown) Assert.Equal(new Uri(server.Settings.RootUrl + "/web/prov-northwind.html"), WebBrowserTask.Shown.Skip(shown).Single());
+            Assert.Equal(new Uri(server.Settings.RootUrl + "/web/prov-northwind.html"), Element<HyperlinkButton>(page, "FeatureProviderLink").NavigateUri);
 
             var thumbnail = Element<FrameworkElement>(page, "FeaturedProductionThumbnail");
             int since = Navigations;
@@ -536,10 +541,9 @@ namespace Tests
             host.OnUi(() => Element<HyperlinkButton>(provider, "MoreProviderFeaturedProductionsLink").RaiseClick());
             ProviderFeaturedPage page = host.Shown<ProviderFeaturedPage>();
             Assert.Equal("/Pages/ProviderFeaturedPage.xaml?providerEntityId=prov-northwind", NavigationsSince(0).Last());
-            ProviderFeaturedViewModel model = Model<ProviderFeaturedViewModel>(page);
             ListBox list = Element<ListBox>(page, "FeaturedProductionsList");
             host.WaitFor(() => list.Items.Count > 0);
-            Assert.Equal("NORTHWIND TV", model.ProviderName);
+            Assert.Equal("NORTHWIND TV", Element<Pivot>(page, "ProviderFeaturedProductionsPivotControl").Title);
             Assert.Equal(new[] { "Harbour Street", "Aurora Concert", "Silent Fjord", "Evening News" }, Titles(list));
 
             // The concert comes without its protection: it is fetched before its page opens.
@@ -630,7 +634,7 @@ namespace Tests
             Assert.Equal("/Pages/ProviderSubPage.xaml?Title=Drama", NavigationsSince(0).Last());
             ProviderSubViewModel model = Model<ProviderSubViewModel>(page);
             host.WaitFor(() => model.AllSeriesItems.Count > 0 && model.ProductionsItems.Count > 0);
-            Assert.Equal("DRAMA", model.Title);
+            Assert.Equal("DRAMA", Element<Pivot>(page, "ProductionsPivotControl").Title);
             ListBox productions = Element<ListBox>(page, "ProductionList");
             Assert.Equal(12, Count(productions));
             Assert.All(Titles(productions), title => Assert.Contains(title, new[] { "Harbour Street", "Silent Fjord" }));
@@ -662,7 +666,7 @@ namespace Tests
             ProviderSubPage page = host.Shown<ProviderSubPage>();
             ProviderSubViewModel model = Model<ProviderSubViewModel>(page);
             host.WaitFor(() => model.AllSeriesItems.Count > 0 && model.ProductionsItems.Count > 0);
-            Assert.Equal("NORTHWIND KIDS", model.Title);
+            Assert.Equal("NORTHWIND KIDS", Element<Pivot>(page, "ProductionsPivotControl").Title);
             Assert.All(Titles(Element<ListBox>(page, "ProductionList")), title => Assert.Equal("Puffin Island", title));
             var shows = Element<LongListSelector>(page, "AllSeriesList");
             Assert.Equal("Puffin Island", Row(shows, ((IEnumerable<Group<SeriesEntity>>)shows.ItemsSource).SelectMany(g => g).Single()).Title);
@@ -693,7 +697,7 @@ namespace Tests
             SearchPage page = host.Shown<SearchPage>();
             SearchViewModel model = Model<SearchViewModel>(page);
             Assert.Equal("prov-indie", model.SearchContextEntityId);
-            Assert.Equal("INDIE SCREEN", model.SearchContextEntityName);
+            Assert.Equal("INDIE SCREEN", Element<Pivot>(page, "SearchPivotControl").Title);
 
             int before = server.RequestLog.Length;
             Search(page, "the");
@@ -748,12 +752,12 @@ namespace Tests
             var shows = Element<LongListSelector>(provider, "ProviderAllSeriesList");
             host.OnUi(() => shows.SelectedItem = providerModel.ProviderSeriesByAlphabet.SelectMany(g => g).Single(se => se.Name == "Evening News"));
             SeriesPage page = host.Shown<SeriesPage>();
-            SeriesViewModel model = Model<SeriesViewModel>(page);
             ListBox episodes = Element<ListBox>(page, "SeriesProductionsList");
             host.WaitFor(() => episodes.Items.Count > 0);
 
-            Assert.Equal("EVENING NEWS", model.SeriesName);
-            Assert.Equal("The day's news in twenty minutes.", model.PreLoadedData.Description);
+            Assert.Equal("EVENING NEWS", Element<Pivot>(page, "SeriesPivotControl").Title);
+            Assert.Equal("Northwind One", Element<TextBlock>(page, "SeriesChannelInfo").Text);
+            Assert.Equal("The day's news in twenty minutes.", Element<TextBlock>(page, "SeriesDescription").Text);
             Assert.Equal(14, Count(episodes));
             // The series page's own row: the episode's thumbnail and name.
             DependencyObject episode = null;
@@ -790,13 +794,18 @@ namespace Tests
             ProductionViewModel model = Model<ProductionViewModel>(page);
             host.WaitFor(() => model.SeriesInfoAvailable);
 
-            Assert.Equal("PUFFIN ISLAND", model.ProductionTitle);
+            Assert.Equal("PUFFIN ISLAND", Element<TextBlock>(page, "ProductionName").Text);
             Assert.Equal("series-puffin", model.Series.EntityId);
+            Assert.Equal(Visibility.Visible, Element<UIElement>(page, "ProductionSeriesLinkWrapper").Visibility);
             Assert.Equal("Season 1, " + string.Format(ClientResources.GeneralProductionLabel, 1) + ", " + string.Format(ClientResources.GeneralMinutesInclusion, 10),
-                model.ProductionInfo);
+                Element<TextBlock>(page, "ProductionInfo").Text);
             Assert.NotEmpty(model.ProductionExpiryInfo);
-            Assert.NotEmpty(model.ProductionDurationInfo);
-            Assert.NotEmpty(model.ProductionReleaseDateInfo);
+            Assert.Equal(model.ProductionExpiryInfo, Element<TextBlock>(page, "ProductionExpiryInfo").Text);
+            Assert.Equal("Episode 1 of Puffin Island. Cartoon adventures of a young puffin.", Element<TextBlock>(page, "ProductionDescription").Text);
+            Assert.Equal(string.Format(ClientResources.ProductionPageDurationLabel, string.Format(ClientResources.GeneralMinutesInclusion, 10)),
+                Element<TextBlock>(page, "ProductionDurationInfo").Text);
+            Assert.Equal(string.Format(ClientResources.ProductionPageAiredOnLabel, new DateTime(2013, 3, 1).ToString(ProductionViewModel.ReleaseDatePattern, CultureInfo.CurrentUICulture)),
+                Element<TextBlock>(page, "ProductionReleaseDateInfo").Text);
 
             host.OnUi(() => Element<UIElement>(page, "ProductionSeriesLink").RaiseTap());
             SeriesPage series = host.Shown<SeriesPage>();
@@ -815,7 +824,7 @@ namespace Tests
             ListBox featured = Element<ListBox>(main, "TerritoryFeaturedProductionsList");
             host.OnUi(() => featured.TapItem(IndexOf(featured, item => ((ProductionEntity)item).EntityId == "prod-long-winter"), new TextBlock()));
             ProductionPage page = host.Shown<ProductionPage>();
-            Assert.False(Model<ProductionViewModel>(page).SeriesInfoAvailable);
+            Assert.Equal(Visibility.Collapsed, Element<UIElement>(page, "ProductionSeriesLinkWrapper").Visibility);
 
             var thumbnail = Element<FrameworkElement>(page, "ProductionThumbnail");
             int since = Navigations;
@@ -860,7 +869,7 @@ namespace Tests
             ListBox productions = Element<ListBox>(page, "SearchProductionsList");
             Assert.Equal(new[] { "Harbour Street" }, Titles(series));
             Assert.Equal(8, Count(productions));
-            Assert.Equal(SearchViewModel.SeriesPivotItemIndex, model.SelectedPivotItemIndex);
+            Assert.Equal(SearchViewModel.SeriesPivotItemIndex, Element<Pivot>(page, "SearchPivotControl").SelectedIndex);
 
             Tap(Row(series, 0), false);
             SeriesPage seriesPage = host.Shown<SeriesPage>();
@@ -888,7 +897,7 @@ namespace Tests
             int before = server.RequestLog.Length;
             Search(page, "episode");
             host.WaitFor(() => model.SearchDone);
-            Assert.Equal(ClientResources.SearchPageNoResultsLabel, model.SeriesStatusString);
+            Assert.Equal(ClientResources.SearchPageNoResultsLabel, Element<TextBlock>(page, "SearchSeriesListErrorText").Text);
             Assert.Equal(SearchViewModel.ProductionsPivotItemIndex, Element<Pivot>(page, "SearchPivotControl").SelectedIndex);
             ListBox productions = Element<ListBox>(page, "SearchProductionsList");
             Assert.Equal(35, Count(productions));
@@ -914,8 +923,9 @@ namespace Tests
             string[] sent = RequestsSince(before).Where(r => r.Contains("/eapi/")).ToArray();
             Assert.Equal(2, sent.Length);
             Assert.All(sent, r => Assert.Contains("q=nothing%20like%20this&", r));
-            Assert.Equal(ClientResources.SearchPageNoResultsLabel, model.SeriesStatusString);
-            Assert.Equal(ClientResources.SearchPageNoResultsLabel, model.ProductionsStatusString);
+            Assert.Equal(ClientResources.SearchPageNoResultsLabel, Element<TextBlock>(page, "SearchSeriesListErrorText").Text);
+            Assert.Equal(ClientResources.SearchPageNoResultsLabel, Element<TextBlock>(page, "SearchProductionsListErrorText").Text);
+            Assert.Equal(Visibility.Collapsed, Element<UIElement>(page, "SearchProductionsList").Visibility);
             Assert.Empty(Element<ListBox>(page, "SearchProductionsList").Items);
         }
 
