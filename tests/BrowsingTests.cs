@@ -596,7 +596,8 @@ namespace Tests
             Assert.Equal("Short Stories", serial.Title);
             Assert.StartsWith("Short Stories, episode ", serial.FirstDetail);
             ListItemControl singular = Row(list, IndexOf(list, item => ((ProductionEntity)item).EntityId == "prod-long-winter"));
-            Assert.Equal(new[] { "The Long Winter", string.Format(ClientResources.GeneralMinutesInclusion, 90) }, new[] { singular.Title, singular.FirstDetail });
+            Assert.Equal(new[] { "The Long Winter", "90 minutes" }, new[] { singular.Title, singular.FirstDetail });
+            Assert.Matches("^Expires in [0-9]+ days$", singular.SecondDetail);
             // An expired one is dimmed and says so.
             ListItemControl expired = Row(list, IndexOf(list, item => ((ProductionEntity)item).IsExpired));
             Assert.Equal(new[] { "The Old Reel", ClientResources.GeneralExpiredLabel }, new[] { expired.Title, expired.SecondDetail });
@@ -802,8 +803,7 @@ namespace Tests
             Assert.NotEmpty(model.ProductionExpiryInfo);
             Assert.Equal(model.ProductionExpiryInfo, Element<TextBlock>(page, "ProductionExpiryInfo").Text);
             Assert.Equal("Episode 1 of Puffin Island. Cartoon adventures of a young puffin.", Element<TextBlock>(page, "ProductionDescription").Text);
-            Assert.Equal(string.Format(ClientResources.ProductionPageDurationLabel, string.Format(ClientResources.GeneralMinutesInclusion, 10)),
-                Element<TextBlock>(page, "ProductionDurationInfo").Text);
+            Assert.Equal("Duration: 10 minutes", Element<TextBlock>(page, "ProductionDurationInfo").Text);
             Assert.Equal(string.Format(ClientResources.ProductionPageAiredOnLabel, new DateTime(2013, 3, 1).ToString(ProductionViewModel.ReleaseDatePattern, CultureInfo.CurrentUICulture)),
                 Element<TextBlock>(page, "ProductionReleaseDateInfo").Text);
 
