@@ -13,6 +13,7 @@ using Microsoft.Phone.Tasks;
 using Nokia.Media.Video.MediaApi.Objects;
 using Nokia.Media.VideoClient;
 using Nokia.Media.VideoClient.Controls;
+using Nokia.Media.VideoClient.Extensions;
 using Nokia.Media.VideoClient.Models;
 using Nokia.Media.VideoClient.Pages;
 using Nokia.Media.VideoClient.Resources.Localization;
@@ -138,7 +139,7 @@ namespace Tests
         /// </summary>
         private static ListItemControl RowAt(ItemsControl list, int index)
         {
-            return Within(list.ItemContainerGenerator.ContainerFromIndex(index)).OfType<ListItemControl>().SingleOrDefault();
+            return list.ItemContainerGenerator.ContainerFromIndex(index).FindFirstElementOrDefault<ListItemControl>();
         }
 
         private ListItemControl Row(ItemsControl list, int index)
@@ -763,8 +764,8 @@ namespace Tests
             // The series page's own row: the episode's thumbnail and name.
             DependencyObject episode = null;
             host.OnUi(() => episode = episodes.ItemContainerGenerator.ContainerFromIndex(0));
-            Assert.Equal("Evening News, episode 14", Within(episode).OfType<TextBlock>().Single().Text);
-            Assert.EndsWith("/img/series-news-ep14-320x180.png", Within(episode).OfType<ThumbnailControl>().Single().Source);
+            Assert.Equal("Evening News, episode 14", episode.FindFirstElementOrDefault<TextBlock>().Text);
+            Assert.EndsWith("/img/series-news-ep14-320x180.png", episode.FindFirstElementOrDefault<ThumbnailControl>().Source);
 
             int shown;
             lock (WebBrowserTask.Shown) shown = WebBrowserTask.Shown.Count;
@@ -773,7 +774,7 @@ namespace Tests
 
             int before = server.RequestLog.Length;
             int since = Navigations;
-            host.OnUi(() => Within(episode).OfType<TextBlock>().Single().RaiseTap());
+            host.OnUi(() => episode.FindFirstElementOrDefault<TextBlock>().RaiseTap());
             ProductionPage production = host.Shown<ProductionPage>();
             Assert.Equal("/Pages/ProductionPage.xaml?SeriesPageNavigationEnabled=false", NavigationsSince(since).Single());
             Assert.False(Model<ProductionViewModel>(production).SeriesPageNavigationEnabled);
@@ -781,7 +782,7 @@ namespace Tests
             Back(page);
 
             since = Navigations;
-            host.OnUi(() => Within(episode).OfType<Image>().First().RaiseTap());
+            host.OnUi(() => episode.FindFirstElementOrDefault<Image>().RaiseTap());
             Plays(since, PlayerPage);
         }
 
