@@ -433,9 +433,9 @@ namespace Nokia.NPS.Utils
                     var host = tempUri.Host;
                     if (string.IsNullOrEmpty(host))
                         return false;
-                    // Hosts are matched by prefix, case-sensitively, against the four listed
-                    // names; malformed or relative URLs throw inside Uri and give false.
-                    if (host.StartsWith("www.nokia.example") || host.StartsWith("www.nokialink.example") || host.StartsWith("nokialink.example") || host.StartsWith("nokia.example"))
+                    // The host must be one of the four listed names exactly (Uri gives it in
+                    // lower case); malformed or relative URLs throw inside Uri and give false.
+                    if (host == "www.nokia.example" || host == "www.nokialink.example" || host == "nokialink.example" || host == "nokia.example")
                         retVal = true;
                     else
                         retVal = false;
