@@ -178,6 +178,11 @@ namespace Tests
 
             var refused = Call<AcquireProductAnonymously>(done => ClientWith("Secret", "wrong").GetProductAnonymously("series-fjord-ep1", (data, error) => done(data, error)));
             Assert.Null(refused.Item1);
+
+            // A query in mixed case with an escaped space is signed as the server checks it.
+            string url = new Uri("http://127.0.0.1:8080/eapi/products?Zeta=1&alpha=a%20b").ToString();
+            string header = new OAuthentication().GenerateAuthorizationHeader(string.Empty, "key", "secret", "POST", url);
+            Assert.True(OAuth.Verify(header, "POST", "http://127.0.0.1:8080/eapi/products", "Zeta=1&alpha=a%20b", "key", "secret"));
         }
 
         [Theory]
@@ -201,6 +206,9 @@ namespace Tests
         {
             var nobody = Call<ProductionEntity>(done => ClientWith("BaseURL", "http://127.0.0.1:9/eapi").GetProductionEntity("prod-long-winter", (data, error) => done(data, error)));
             Assert.IsType<WebException>(nobody.Item2);
+
+            var patient = Call<ProductionEntity>(done => ClientWith("Timeout", "300").GetProductionEntity("prod-long-winter", (data, error) => done(data, error)));
+            Assert.Equal("prod-long-winter", patient.Item1.EntityId);
 
             server.ResponseDelay = TimeSpan.FromSeconds(3);
             var slow = Call<ProductionEntity>(done => ClientWith("Timeout", "1").GetProductionEntity("prod-long-winter", (data, error) => done(data, error)));

@@ -38,9 +38,9 @@ namespace Nokia.Media.Video.MediaApi
                 if (!int.TryParse(buffer, out timeout))
                     throw new Exception(string.Format("Cannot parse {0}", TimeoutSettingName));
 
-            // Converts seconds to 100-nanosecond ticks, e.g. 10 gives 100,000,000 ticks; the int
-            // multiplication overflows above 214 seconds.
-            RequestTimeout = new TimeSpan(timeout * 1000 * 1000 * 10);
+            // Converts seconds to 100-nanosecond ticks, e.g. 10 gives 100,000,000 ticks; the
+            // multiplication is done in long, so long timeouts do not overflow.
+            RequestTimeout = new TimeSpan(timeout * 1000L * 1000 * 10);
 
             if (!configuration.TryGetValue(ConsumerKeySettingName, out buffer))
                 throw new Exception(string.Format("{0} not defined", ConsumerKeySettingName));

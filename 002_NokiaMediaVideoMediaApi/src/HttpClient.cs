@@ -87,15 +87,21 @@ namespace Nokia.Media.Video.MediaApi
         private void PostRequestStreamCallback(IAsyncResult result)
         {
             RequestStatusObject statusObj = (RequestStatusObject)result.AsyncState;
-            // Errors in this callback are not caught, so a failing stream or a null body never
-            // reaches the caller's callback.
-            Stream stream = statusObj.Request.EndGetRequestStream(result);
-            byte[] content = Encoding.UTF8.GetBytes(statusObj.RequestBody);
-            stream.Write(content, 0, content.Length);
-            stream.Close();
-            // The timeout clock starts once the body is written, so upload time is not counted.
-            statusObj.StartTimer();
-            statusObj.Request.BeginGetResponse(new AsyncCallback(RequestCallback), statusObj);
+            // A failing stream or a null body reaches the caller's callback as the error.
+            try
+            {
+                Stream stream = statusObj.Request.EndGetRequestStream(result);
+                byte[] content = Encoding.UTF8.GetBytes(statusObj.RequestBody);
+                stream.Write(content, 0, content.Length);
+                stream.Close();
+                // The timeout clock starts once the body is written, so upload time is not counted.
+                statusObj.StartTimer();
+                statusObj.Request.BeginGetResponse(new AsyncCallback(RequestCallback), statusObj);
+            }
+            catch (Exception e)
+            {
+                statusObj.CallbackFunc(null, e);
+            }
         }
 
         private void RequestCallback(IAsyncResult result)

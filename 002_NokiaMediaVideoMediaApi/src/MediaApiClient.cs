@@ -551,12 +551,12 @@ namespace Nokia.Media.Video.MediaApi
             {
                 try
                 {
-                    // A parse failure is caught below, but the reader is only closed on the
-                    // success path.
+                    // The reader is closed before parsing, so a parse failure, caught below,
+                    // leaves it closed too.
                     StreamReader reader = new StreamReader(response);
                     string jsonString = reader.ReadToEnd();
-                    data = serializer.DeserializeResponse<T>(jsonString);
                     reader.Close();
+                    data = serializer.DeserializeResponse<T>(jsonString);
                 }
                 catch (System.Exception ex)
                 {
@@ -582,6 +582,7 @@ namespace Nokia.Media.Video.MediaApi
                         {
                             error = null;
                         }
+                        webResponse.Close();
                     }
                 }
             }

@@ -137,11 +137,11 @@ namespace Nokia.Media.Video.MediaApi
                 parameters.Add(new KeyValuePair<string, string>(OAuthTokenKey, requestParameters[OAuthTokenKey]));
             }
 
-            // Sorted by key, then by value for duplicate keys, using culture-sensitive string
-            // comparison.
+            // Sorted by key, then by value for duplicate keys, in byte (ordinal) order as OAuth
+            // requires.
             parameters.Sort(delegate(KeyValuePair<string, string> kvp1, KeyValuePair<string, string> kvp2)
             {
-                return kvp1.Key == kvp2.Key ? string.Compare(kvp1.Value, kvp2.Value) : string.Compare(kvp1.Key, kvp2.Key);
+                return kvp1.Key == kvp2.Key ? string.CompareOrdinal(kvp1.Value, kvp2.Value) : string.CompareOrdinal(kvp1.Key, kvp2.Key);
             });
 
             var normalizedRequestParameters = BuildParameterString(parameters);
@@ -290,9 +290,9 @@ namespace Nokia.Media.Video.MediaApi
             // Strip the query if there is any
             if (!string.IsNullOrEmpty(normalizeUrl.Query))
             {
-                // Removes every occurrence of the query text, including the leading question mark,
-                // leaving the base URL.
-                normalizedUrl = requestUrl.Replace(normalizeUrl.Query, string.Empty);
+                // Cuts the URL at the question mark that starts the query, leaving the base URL,
+                // whether or not the query is written escaped.
+                normalizedUrl = requestUrl.Substring(0, requestUrl.IndexOf('?'));
             }
 
             string secret = string.Empty;
