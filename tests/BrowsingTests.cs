@@ -596,9 +596,18 @@ namespace Tests
             ListItemControl serial = Row(list, IndexOf(list, item => ((ProductionEntity)item).ProductionSeries.EntityId == "series-shorts"));
             Assert.Equal("Short Stories", serial.Title);
             Assert.StartsWith("Short Stories, episode ", serial.FirstDetail);
-            ListItemControl singular = Row(list, IndexOf(list, item => ((ProductionEntity)item).EntityId == "prod-long-winter"));
+            int film = IndexOf(list, item => ((ProductionEntity)item).EntityId == "prod-long-winter");
+            ListItemControl singular = Row(list, film);
             Assert.Equal(new[] { "The Long Winter", "90 minutes" }, new[] { singular.Title, singular.FirstDetail });
             Assert.Matches("^Expires in [0-9]+ days$", singular.SecondDetail);
+            // A film whose reply gives its series as null gets the film's row too.
+            var bare = new ProductionEntity(Item<ProductionEntity>(list, film)) { ProductionSeries = null };
+            host.OnUi(() =>
+            {
+                var selector = (ContentControl)((DataTemplate)Application.Current.Resources["ProductionItemTemplate"]).LoadContent();
+                selector.Content = bare;
+                Assert.Same(Application.Current.Resources["SingularProductionTemplate"], selector.ContentTemplate);
+            });
             // An expired one is dimmed and says so.
             ListItemControl expired = Row(list, IndexOf(list, item => ((ProductionEntity)item).IsExpired));
             Assert.Equal(new[] { "The Old Reel", ClientResources.GeneralExpiredLabel }, new[] { expired.Title, expired.SecondDetail });

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
@@ -10,10 +11,12 @@ using System.Windows.Media.Imaging;
 using MediaApiServer;
 using Microsoft.Devices;
 using Microsoft.Phone.Net.NetworkInformation;
+using Microsoft.Phone.Shell;
 using Microsoft.Web.Media.SmoothStreaming;
 using Nokia.InAppAnalytics;
 using Nokia.Media.Video.MediaApi.Objects;
 using Nokia.Media.VideoClient;
+using Nokia.Media.VideoClient.Common.SmoothStreaming;
 using Nokia.Media.VideoClient.Controls;
 using Nokia.Media.VideoClient.Models;
 using Nokia.Media.VideoClient.Pages;
@@ -141,6 +144,7 @@ public class PlaybackTests : IDisposable
         host.Frame.PressBack();
         host.Shown<MainPage>();
         Assert.Equal(MediaElementState.Stopped, player.CurrentState);
+        Assert.Equal(IdleDetectionMode.Enabled, PhoneApplicationService.Current.UserIdleDetectionMode);
         WatchedProductionEntity last = Get(host, () => App.WatchedProductionHistory[0]);
         Assert.Equal("series-news-ep4", last.EntityId);
         Assert.Equal(left, last.SecondsPlayed.Value, 3);
@@ -192,6 +196,16 @@ public class PlaybackTests : IDisposable
             Assert.Single(server.RequestLog, r => r.Contains("Fragments(video=")));
         host.Frame.PressBack();
         host.Shown<MainPage>();
+    }
+
+    [Fact]
+    public void TheChosenTracksAreTheLargestGroupOfOneSize()
+    {
+        static T Make<T>(params object[] args) => (T)Activator.CreateInstance(typeof(T), BindingFlags.NonPublic | BindingFlags.Instance, null, args, null);
+        var tracks = new[] { "480x272", "480x272", "640x360", "720x480", "720x480" }.Select((size, i) => Make<TrackInfo>((ulong)(300000 + i * 100000),
+            (IDictionary<string, string>)new Dictionary<string, string> { ["MaxWidth"] = size.Split('x')[0], ["MaxHeight"] = size.Split('x')[1] })).ToList();
+        // The lone 640x360 group is dropped, not joined to the 720x480 tracks after it.
+        Assert.Equal(tracks.Skip(3), new SmoothStreamingMediaChooser().ChooseMedia(Make<StreamInfo>(MediaStreamType.Video, (IList<TrackInfo>)tracks), 1000000));
     }
 
     [Theory]
@@ -296,9 +310,10 @@ public class PlaybackTests : IDisposable
         }
 
         // A new start reads the history from the file again.
+        Action newStart = () => typeof(WatchedProductionHistory).GetField("historyContent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         AppHost.Ui.Invoke(() =>
         {
-            typeof(WatchedProductionHistory).GetField("historyContent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            newStart();
             new WatchedProductionHistory();
         });
         using (var host = new AppHost())
@@ -316,5 +331,13 @@ public class PlaybackTests : IDisposable
             host.Shown<MainPage>();
             Assert.Single(host.Frame.BackStack); // the main page opened first; the player is dropped
         }
+
+        // A file cut short by a save that never finished is read as an empty history, and the app starts.
+        using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+        using (var writer = new StreamWriter(store.OpenFile("WatchedProductionHistory.xml", FileMode.Create)))
+            writer.Write("<WatchedProductionHistory><WatchedProductionHistoryItem><Name>Harb");
+        AppHost.Ui.Invoke(newStart);
+        using (var host = new AppHost())
+            Assert.Equal(0, Get(host, () => App.WatchedProductionHistory.Count));
     }
 }

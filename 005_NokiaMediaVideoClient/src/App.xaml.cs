@@ -212,7 +212,7 @@ namespace Nokia.Media.VideoClient
         // Code to execute if a navigation fails
         private void RootFrame_NavigationFailed(object sender, NavigationFailedEventArgs e)
         {
-            Logger.WriteToLogger(string.Format("App RootFrame_NavigationFailed -> Failed to navigate from '{0}' to '{1}'", ((NavigationService)sender).CurrentSource.ToString() , e.Uri.ToString()));
+            Logger.WriteToLogger(string.Format("App RootFrame_NavigationFailed -> Failed to navigate from '{0}' to '{1}'", ((NavigationService)sender).CurrentSource, e.Uri.ToString()));
             
             // A navigation has failed; break into the debugger
             e.Handled = true;

@@ -270,8 +270,11 @@ namespace Nokia.Media.VideoClient.Models
         private void ShowDialog()
         {
             this.IsVisible = true;
-            // Raised with no null check, so a handler must be attached before Show is called.
-            this.ShowDialogCalled();
+            // With no handler attached yet the dialog is still marked visible.
+            if (this.ShowDialogCalled != null)
+            {
+                this.ShowDialogCalled();
+            }
         }
 
         /// <summary>
@@ -286,8 +289,11 @@ namespace Nokia.Media.VideoClient.Models
             }
 
             this.IsVisible = false;
-            // Like ShowDialogCalled, needs a subscriber before the dialog is hidden.
-            HideDialogCalled();
+            // Like ShowDialogCalled, raised only when a handler is attached.
+            if (HideDialogCalled != null)
+            {
+                HideDialogCalled();
+            }
         }
     }
 }

@@ -325,11 +325,11 @@ namespace Nokia.Media.VideoClient.Models
                 // pending timeouts see that a newer one is running.
                 if (controlVisibility)
                 {
+                    // Recorded before queuing, so the check in HideControls passes once a full
+                    // timeout has elapsed since the latest show, and the latest callback hides.
+                    this.controlHidingTimestamp = DateTime.Now;
                     // Start control hiding
                     this.InvokeAfterTimeout(playerSettings.PlayerControlsShownTimeout, this.HideControls);
-                    // Recorded after queuing, so the check in HideControls only passes once a full
-                    // timeout has elapsed since the latest show.
-                    this.controlHidingTimestamp = DateTime.Now;
                 }
             }
         }

@@ -48,8 +48,20 @@ namespace Nokia.Media.VideoClient.Models
                     if (store.FileExists(WatchedProductionHistoryFilename))
                     {
                         StreamReader reader = new StreamReader(store.OpenFile(WatchedProductionHistoryFilename, FileMode.Open, FileAccess.Read));
-                        XDocument doc = XDocument.Load(reader);
-                        reader.Close();
+                        XDocument doc;
+                        try
+                        {
+                            doc = XDocument.Load(reader);
+                        }
+                        catch (System.Xml.XmlException)
+                        {
+                            // A file cut short by a save that never finished reads as empty.
+                            doc = new XDocument();
+                        }
+                        finally
+                        {
+                            reader.Close();
+                        }
                         
                         // An empty root leaves the list empty; the store is disposed here because
                         // the early return skips the later Dispose call.
@@ -127,30 +139,35 @@ namespace Nokia.Media.VideoClient.Models
         /// </summary>
         public void Add(WatchedProductionEntity item)
         {
-            // When the same EntityId is already first, the entry is replaced in place and raised
-            // as Replace, with no Count change.
-            if (IndexOf(item) == 0)
+            // Changes take the lock that saving takes, so a save on another thread (the
+            // finalizer) never sees the list half changed.
+            lock (historyContent)
             {
-                NotifyCollectionChangedEventArgs eArgs = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, historyContent[0], 0);
-                historyContent[0] = item;
-                this.NotifyCollectionChanged(eArgs);
-            }
-            else
-            {
-                // Removing an earlier copy first means re-watching an item moves it to the front
-                // instead of duplicating it.
-                this.Remove(item);
-
-                // Trimming happens before the insert so the count stays at or below Size
-                // afterwards; with Size 24 and Count 24, one item is dropped to make room.
-                while (this.Size <= this.Count)
+                // When the same EntityId is already first, the entry is replaced in place and
+                // raised as Replace, with no Count change.
+                if (IndexOf(item) == 0)
                 {
-                    this.RemoveAt(Count - 1);
+                    NotifyCollectionChangedEventArgs eArgs = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, historyContent[0], 0);
+                    historyContent[0] = item;
+                    this.NotifyCollectionChanged(eArgs);
                 }
+                else
+                {
+                    // Removing an earlier copy first means re-watching an item moves it to the
+                    // front instead of duplicating it.
+                    this.Remove(item);
 
-                historyContent.Insert(0, item);
-                this.NotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, 0));
-                this.NotifyPropertyChanged(CountPropertyName);
+                    // Trimming happens before the insert so the count stays at or below Size
+                    // afterwards; with Size 24 and Count 24, one item is dropped to make room.
+                    while (this.Size <= this.Count)
+                    {
+                        this.RemoveAt(Count - 1);
+                    }
+
+                    historyContent.Insert(0, item);
+                    this.NotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, 0));
+                    this.NotifyPropertyChanged(CountPropertyName);
+                }
             }
         }
 
@@ -158,11 +175,14 @@ namespace Nokia.Media.VideoClient.Models
         public void Clear()
         {
             // An empty list raises no events.
-            if (this.Count > 0)
+            lock (historyContent)
             {
-                historyContent.Clear();
-                this.NotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-                this.NotifyPropertyChanged(CountPropertyName);
+                if (this.Count > 0)
+                {
+                    historyContent.Clear();
+                    this.NotifyCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+                    this.NotifyPropertyChanged(CountPropertyName);
+                }
             }
         }
 
@@ -207,13 +227,16 @@ namespace Nokia.Media.VideoClient.Models
                 throw new ArgumentOutOfRangeException();
             }
 
-            // The event args are built before removal because they need the item that is about to
-            // be removed.
-            NotifyCollectionChangedEventArgs eArgs = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, historyContent[index], index);
+            lock (historyContent)
+            {
+                // The event args are built before removal because they need the item that is
+                // about to be removed.
+                NotifyCollectionChangedEventArgs eArgs = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, historyContent[index], index);
 
-            historyContent.RemoveAt(index);
-            this.NotifyCollectionChanged(eArgs);
-            this.NotifyPropertyChanged(CountPropertyName);
+                historyContent.RemoveAt(index);
+                this.NotifyCollectionChanged(eArgs);
+                this.NotifyPropertyChanged(CountPropertyName);
+            }
         }
 
 

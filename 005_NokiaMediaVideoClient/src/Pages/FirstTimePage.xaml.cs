@@ -17,7 +17,7 @@ namespace Nokia.Media.VideoClient.Pages
 
     /// <summary>
     /// Produces e.g. "/Pages/FirstTimePage.xaml?SubsequentPage=/Pages/MainPage.xaml"; the target is
-    /// not URL-encoded, so it should not carry its own query string.
+    /// put in as given, so a target with its own query string comes URL-encoded.
     /// </summary>
     private const string FirstTimePageNavigationUriFormat = "{0}?{1}={2}";
 

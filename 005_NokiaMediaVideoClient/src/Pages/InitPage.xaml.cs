@@ -143,7 +143,8 @@ namespace Nokia.Media.VideoClient.Pages
             
             if (FirstTimePageNeeded())
             {
-                NavigationService.Navigate(FirstTimePage.FirstTimePageUri(uri));
+                // Escaped whole, so its own query stays in the one parameter the first-time page reads.
+                NavigationService.Navigate(FirstTimePage.FirstTimePageUri(Uri.EscapeDataString(uri)));
             }
             else
             {
@@ -171,7 +172,7 @@ namespace Nokia.Media.VideoClient.Pages
 
         /// <summary>
         /// Rebuilds "?k1=v1&amp;k2=v2" from the dictionary; an empty dictionary gives "". Keys and
-        /// values are appended as they are, without URL encoding.
+        /// values are URL-encoded again, as they came.
         /// </summary>
         private string BuildQueryStringParams(IDictionary<string, string> queryString)
         {
@@ -184,7 +185,7 @@ namespace Nokia.Media.VideoClient.Pages
             
             foreach (var data in queryString)
             {
-                stringBuilder.Append(string.Format("{0}={1}&", data.Key, data.Value));
+                stringBuilder.Append(string.Format("{0}={1}&", Uri.EscapeDataString(data.Key), Uri.EscapeDataString(data.Value)));
             }
 
             //Remove last '&'

@@ -245,11 +245,11 @@ namespace Nokia.Media.VideoClient.Pages
                 Common.Logger.WriteToLogger("SearchPage OpenSearchPage -> navigating into page, " +
                     "performing Provider search, entityId: " +
                     searchContextEntityId + ", entityName: " + searchContextEntityName);
-                // The id and name go into the query string unescaped first, then the whole URI is
-                // escaped in one step.
-                string pageUri = Uri.EscapeUriString(string.Format(
-                    ContextualSearchPageUri, searchContextEntityId, 
-                    searchContextEntityName));
+                // The id and name are each escaped as query values, so an '&' or '=' in a name
+                // stays in it.
+                string pageUri = string.Format(
+                    ContextualSearchPageUri, Uri.EscapeDataString(searchContextEntityId), 
+                    Uri.EscapeDataString(searchContextEntityName));
                 PhonePageBase.OpenPage(pageUri);
             }
         }     

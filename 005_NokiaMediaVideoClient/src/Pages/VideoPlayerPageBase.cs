@@ -248,8 +248,8 @@ namespace Nokia.Media.VideoClient.Pages
 
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
-
-            PhoneApplicationService.Current.UserIdleDetectionMode = IdleDetectionMode.Disabled;
+            // The screen may lock again once the player is left.
+            PhoneApplicationService.Current.UserIdleDetectionMode = IdleDetectionMode.Enabled;
 
             var application = System.Windows.Application.Current as App;
             if (application != null)

@@ -293,10 +293,10 @@ namespace Nokia.Media.VideoClient.ViewModels
                 // series request. An empty series id also disables navigation.
                 if (SeriesPageNavigationEnabled && production.ProductionSeries.EntityId != String.Empty)
                 {
-                    // The loading flag is set after the request starts; a response that arrives at
-                    // once would leave it on.
-                    api.GetSeriesEntity(production.ProductionSeries.EntityId);
+                    // The loading flag is set before the request starts, so a response that
+                    // arrives at once still clears it.
                     GlobalLoading.Instance.IsLoading = true;
+                    api.GetSeriesEntity(production.ProductionSeries.EntityId);
                 }
                 else
                 {

@@ -80,10 +80,15 @@ namespace Nokia.Media.VideoClient.ViewModels
         public IProductionsDataHelper DataHelper
         {
             get { return dataHelper; }
-            // Every assignment adds handlers and none removes the ones on the old helper, so
-            // setting a second non-null helper leaves the old one still feeding this view model.
+            // The handlers come off the old helper first, so a helper assigned again, or a new
+            // one, feeds this view model once.
             protected set
             {
+                if (dataHelper != null)
+                {
+                    dataHelper.ProductionDataAvailable -= this.ProductionsItems.ReceivePageData;
+                    dataHelper.SeriesDataAvailable -= OnAllSeriesDataAvailable;
+                }
                 dataHelper = value;
                 if (dataHelper != null)
                 {
@@ -310,7 +315,7 @@ namespace Nokia.Media.VideoClient.ViewModels
 
             if (DataHelper != null)
             {
-                // Detached by hand because the DataHelper setter only ever adds handlers.
+                // Detached by hand; the DataHelper setter below would detach them as well.
                 DataHelper.ProductionDataAvailable -= this.ProductionsItems.ReceivePageData;
                 DataHelper.SeriesDataAvailable -= OnAllSeriesDataAvailable;
                 // Setting null skips the wiring branch in the setter, so nothing is added back.
@@ -324,8 +329,8 @@ namespace Nokia.Media.VideoClient.ViewModels
         /// </summary>
         public void LoadViewData()
         {
-            // Starts two requests; each response clears the shared loading flag on its own, so the
-            // flag can go off while the other request is still pending.
+            // Starts two requests; each sets the shared loading count and each response lowers it,
+            // so the indicator stays on until both have answered.
             StartFetchingProviderProductions();
             FetchAllSeries(App.Settings.AllSeriesLongListSelectorPageSize);
         }

@@ -67,9 +67,8 @@ namespace Nokia.Media.VideoClient.ViewModels
 
         public void LoadViewData()
         {
-            // All four requests run at once. Each one sets the shared loading flag, and each
-            // callback clears it, so the flag goes false when the first response arrives, not the
-            // last.
+            // All four requests run at once. Each one raises the shared loading count, and each
+            // callback lowers it, so the indicator goes off when the last response arrives.
             FetchProviderProductionsPage(0, ProviderProductions.PageSize);
             FetchProviderChannels();
             FetchProviderSeries();

@@ -126,8 +126,7 @@ namespace Nokia.Media.VideoClient.ViewModels
             }
 
             string configurationItemValue = string.Empty;
-            // Collects the missing privacy URL key. It is never thrown, so a missing key only
-            // leaves UsageDataPagePrivacyPolicySite null.
+            // Collects the missing privacy URL key and throws it, as the other settings pages do.
             ConfigurationException exception = new ConfigurationException(SectionName);
 
             if (configuration.TryGetValue(UsageDataPrivacyPolicySiteName, out configurationItemValue))
@@ -137,6 +136,11 @@ namespace Nokia.Media.VideoClient.ViewModels
             else
             {
                 exception.AddSetting(UsageDataPrivacyPolicySiteName);
+            }
+
+            if (exception.Settings.Count > 0)
+            {
+                throw exception;
             }
         }
 

@@ -60,15 +60,17 @@ namespace Nokia.Media.VideoClient.Common.SmoothStreaming
                 // one apart as a size of its own.
                 ulong trackWidth = currentTrackIndex, trackHeight = currentTrackIndex;
                 this.ExtractWidthAndHeight(track, currentTrackIndex, out trackWidth, out trackHeight);
-                // A change of size closes the current group; it replaces the best so far only when
-                // it is at least as large.
+                // A change to a fitting size closes the current group; it replaces the best so far
+                // only when it is at least as large, and a smaller one is dropped.
                 if ((trackWidth != width) || (trackHeight != height))
                 {
                     if ((trackWidth <= MaximumAllowedWidth) &&
-                        (trackHeight <= MaximumAllowedHeight) &&
-                        (tempSelectedTrackCollection.Count >= maximizedTrackCollection.Count))
+                        (trackHeight <= MaximumAllowedHeight))
                     {
-                        maximizedTrackCollection = tempSelectedTrackCollection;
+                        if (tempSelectedTrackCollection.Count >= maximizedTrackCollection.Count)
+                        {
+                            maximizedTrackCollection = tempSelectedTrackCollection;
+                        }
                         tempSelectedTrackCollection = new List<TrackInfo>();
                     }
                 }

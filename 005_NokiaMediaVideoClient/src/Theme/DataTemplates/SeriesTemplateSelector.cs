@@ -110,9 +110,9 @@ namespace Nokia.Media.VideoClient.Theme.DataTemplates
             // productions, so both type names lead into the same template choice.
             if (production != null && (production.Type == DataTemplateSelector.ProductionTypeName || production.Type == DataTemplateSelector.FeaturedProductionTypeName))
             {
-                // Only an empty EntityId marks a production with no series; a null
-                // ProductionSeries or null EntityId does not take this branch.
-                if (production.ProductionSeries.EntityId == string.Empty)
+                // A missing series (null in the reply) or an empty EntityId marks a production
+                // with no series.
+                if (production.ProductionSeries == null || production.ProductionSeries.EntityId == string.Empty)
                 {
                     return this.SingularProductionTemplate;
                 }
