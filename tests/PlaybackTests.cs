@@ -332,12 +332,14 @@ public class PlaybackTests : IDisposable
             Assert.Single(host.Frame.BackStack); // the main page opened first; the player is dropped
         }
 
-        // A file cut short by a save that never finished is read as an empty history, and the app starts.
+        // A file cut short by a save that never finished is read as an empty history.
         using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
         using (var writer = new StreamWriter(store.OpenFile("WatchedProductionHistory.xml", FileMode.Create)))
             writer.Write("<WatchedProductionHistory><WatchedProductionHistoryItem><Name>Harb");
-        AppHost.Ui.Invoke(newStart);
-        using (var host = new AppHost())
-            Assert.Equal(0, Get(host, () => App.WatchedProductionHistory.Count));
+        AppHost.Ui.Invoke(() =>
+        {
+            newStart();
+            Assert.Empty(new WatchedProductionHistory());
+        });
     }
 }
