@@ -42,8 +42,9 @@ namespace Nokia.Media.Video.PhoneAppUtils
             string[] strFileVersion = fileVersion.Split('.');
             bool isValidVersion = true;
 
-            // More than four parts cannot form a Version, e.g. "1.2.3.4.5" fails.
-            if (strFileVersion.Count() > 4)
+            // Fewer than two or more than four parts cannot form a Version, e.g. "1" and
+            // "1.2.3.4.5" fail.
+            if (strFileVersion.Count() < 2 || strFileVersion.Count() > 4)
             {
                 isValidVersion = false;
             }
@@ -55,8 +56,13 @@ namespace Nokia.Media.Video.PhoneAppUtils
                 {
                     try
                     {
-                        // tryparse for valid version numbers
-                        Convert.ToInt32(_fileVersion);
+                        // tryparse for valid version numbers; a negative one is no version
+                        // number either
+                        if (Convert.ToInt32(_fileVersion) < 0)
+                        {
+                            isValidVersion = false;
+                            break;
+                        }
                     }
                     catch (Exception)
                     {
