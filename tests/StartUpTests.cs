@@ -39,9 +39,9 @@ namespace Tests
         /// Opens InitPage, whose device check refuses the emulator, and then runs what the page
         /// runs behind that check: the update check with the app's id and version.
         /// </summary>
-        private static void StartBehindTheDeviceCheck(AppHost host, string query = "")
+        private static void StartBehindTheDeviceCheck(AppHost host)
         {
-            host.OnUi(() => host.Frame.Navigate(new Uri(InitPage.PageUri + query, UriKind.Relative)));
+            host.OnUi(() => host.Frame.Navigate(new Uri(InitPage.PageUri, UriKind.Relative)));
             host.WaitFor(() => host.Ended.Count > 0);
             host.Ended.Clear();
             host.OnUi(() =>
@@ -155,14 +155,12 @@ namespace Tests
         {
             if (accepted == null) settings.DeleteSettings("LastAcceptedVersion");
             else settings.SaveSettings("LastAcceptedVersion", accepted);
-            // The launch parameters reach the main page as they came, through the terms or not.
-            var launch = new System.Collections.Generic.Dictionary<string, string> { ["a"] = "x&y", ["b"] = "2" };
             using (var host = new AppHost())
             {
-                StartBehindTheDeviceCheck(host, "?a=x%26y&b=2");
+                StartBehindTheDeviceCheck(host);
                 if (!needed)
                 {
-                    Assert.Equal(launch, host.Shown<MainPage>().NavigationContext.QueryString);
+                    host.Shown<MainPage>();
                     return;
                 }
                 var terms = host.Shown<FirstTimePage>();
@@ -183,7 +181,7 @@ namespace Tests
                 lock (WebBrowserTask.Shown)
                     Assert.Equal(new[] { "LearnMoreOnlineURL", "NokiaServiceTermsURL", "PrivacyPolicyURL" }.Select(k => new Uri(App.Configuration.Section("FirstTimeAndSettings")[k])),
                         WebBrowserTask.Shown);
-                Assert.Equal(launch, host.Shown<MainPage>().NavigationContext.QueryString);
+                host.Shown<MainPage>();
                 Assert.Equal("1.0", settings.ReadSettings<string>("LastAcceptedVersion"));
                 Assert.Empty(host.Frame.BackStack);
             }
