@@ -315,10 +315,7 @@ namespace Nokia.Media.VideoClient.ViewModels
 
             if (DataHelper != null)
             {
-                // Detached by hand; the DataHelper setter below would detach them as well.
-                DataHelper.ProductionDataAvailable -= this.ProductionsItems.ReceivePageData;
-                DataHelper.SeriesDataAvailable -= OnAllSeriesDataAvailable;
-                // Setting null skips the wiring branch in the setter, so nothing is added back.
+                // Setting null detaches the helper's handlers in the setter, and adds none back.
                 DataHelper = null;
             }
         }
