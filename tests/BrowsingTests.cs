@@ -832,14 +832,23 @@ namespace Tests
         {
             MainPage main = OpenMainPage();
             ListBox featured = Element<ListBox>(main, "TerritoryFeaturedProductionsList");
-            host.OnUi(() => featured.TapItem(IndexOf(featured, item => ((ProductionEntity)item).EntityId == "prod-long-winter"), new TextBlock()));
+            int film = IndexOf(featured, item => ((ProductionEntity)item).EntityId == "prod-long-winter");
+            // A film whose reply gives its series as null opens, plays and is kept as one without.
+            host.OnUi(() => Item<ProductionEntity>(featured, film).ProductionSeries = null);
+            host.OnUi(() => featured.TapItem(film, new TextBlock()));
             ProductionPage page = host.Shown<ProductionPage>();
+            Assert.Equal("THE LONG WINTER", Element<TextBlock>(page, "ProductionName").Text);
             Assert.Equal(Visibility.Collapsed, Element<UIElement>(page, "ProductionSeriesLinkWrapper").Visibility);
 
             var thumbnail = Element<FrameworkElement>(page, "ProductionThumbnail");
             int since = Navigations;
             host.OnUi(() => ((UIElement)thumbnail.FindName("ThumbnailImage")).RaiseTap());
             Plays(since, PlayerPage);
+            var player = (MediaElement)host.Shown<PlayerPage>().FindName("Player");
+            host.WaitFor(() => player.CurrentState == MediaElementState.Playing);
+            Back(page);
+            host.OnUi(() => PhoneApplicationService.Current.RaiseDeactivated());
+            Assert.Empty(host.Ended);
         }
 
         [Fact]

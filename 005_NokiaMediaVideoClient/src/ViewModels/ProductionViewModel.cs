@@ -290,13 +290,13 @@ namespace Nokia.Media.VideoClient.ViewModels
             if (production != null)
             {
                 // ParseNavigationQueryString must run before this so a disabled flag stops the
-                // series request. An empty series id also disables navigation.
-                if (SeriesPageNavigationEnabled && production.ProductionSeries.EntityId != String.Empty)
+                // series request. A missing series or series id also disables navigation.
+                if (SeriesPageNavigationEnabled && production.ProductionSeries != null && !String.IsNullOrEmpty(production.ProductionSeries.EntityId))
                 {
-                    // The loading flag is set before the request starts, so a response that
-                    // arrives at once still clears it.
-                    GlobalLoading.Instance.IsLoading = true;
+                    // The loading flag is counted, so a response that arrives at once and lowers
+                    // it first still leaves it as it was once the flag is raised here.
                     api.GetSeriesEntity(production.ProductionSeries.EntityId);
+                    GlobalLoading.Instance.IsLoading = true;
                 }
                 else
                 {
@@ -340,7 +340,7 @@ namespace Nokia.Media.VideoClient.ViewModels
 
             // Episodes in a series show the series name; standalone productions show their own
             // name.
-            ProductionTitle = String.IsNullOrEmpty(PreLoadedData.ProductionSeries.EntityId) ? PreLoadedData.Name : PreLoadedData.ProductionSeries.Name;
+            ProductionTitle = PreLoadedData.ProductionSeries == null || String.IsNullOrEmpty(PreLoadedData.ProductionSeries.EntityId) ? PreLoadedData.Name : PreLoadedData.ProductionSeries.Name;
             ProductionInfo = this.GetProductionInfoString(PreLoadedData);
 
             var converter = new LifetimeConverter();
