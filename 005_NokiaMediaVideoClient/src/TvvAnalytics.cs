@@ -132,8 +132,8 @@ namespace Nokia.Media.VideoClient
     }
 
     /// <summary>
-    /// Every production must carry provider, channel and season; a null one throws a
-    /// NullReferenceException here. A film may come with no series and gets an empty series id.
+    /// Every production must carry provider, channel, series and season; a null one throws a
+    /// NullReferenceException here.
     /// </summary>
     private Dictionary<string, string> CreateAnalyticsEventDetailsDictionary(ProductionEntity pe)
     {
@@ -141,7 +141,7 @@ namespace Nokia.Media.VideoClient
 			details.Add(ProductionIdKey, pe.EntityId);
       details.Add(ProviderIdKey, pe.ProductionProvider.EntityId);
       details.Add(ChannelIdKey, pe.ProductionChannel.EntityId);
-      details.Add(SeriesIdKey, pe.ProductionSeries != null ? pe.ProductionSeries.EntityId : string.Empty);
+      details.Add(SeriesIdKey, pe.ProductionSeries.EntityId);
 			details.Add(VideoSeasonIdKey, pe.ProductionSeason.EntityId); 
       // Date and time use local time with no zero padding, so 5 March 2012 at 09:07:03 gives
       // "5.3.2012" and "9:7:3".

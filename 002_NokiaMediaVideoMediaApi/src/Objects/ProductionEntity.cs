@@ -121,14 +121,16 @@ namespace Nokia.Media.Video.MediaApi.Objects
         }
 
         /// <summary>
-        /// Episode's series
+        /// Episode's series; a reply that gives it as null leaves an empty one, as a film's has.
         /// </summary>
         [JsonProperty("videoseries")]
         public Series ProductionSeries
         {
-            get;
-            set;
+            get { return productionSeries; }
+            set { productionSeries = value ?? new Series(); }
         }
+
+        private Series productionSeries;
 
         /// <summary>
         /// Episode's season

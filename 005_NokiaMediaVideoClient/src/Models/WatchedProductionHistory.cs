@@ -486,9 +486,8 @@ namespace Nokia.Media.VideoClient.Models
                 historyItem.Add(prodSeason);
 
                 XElement prodSeries = new XElement("ProductionSeries");
-                // A film with no series is written with an empty one, as it reads back.
-                prodSeries.Add(new XElement("EntityId", this.ProductionSeries != null ? this.ProductionSeries.EntityId : string.Empty));
-                prodSeries.Add(new XElement("Name", this.ProductionSeries != null ? this.ProductionSeries.Name : string.Empty));
+                prodSeries.Add(new XElement("EntityId", this.ProductionSeries.EntityId));
+                prodSeries.Add(new XElement("Name", this.ProductionSeries.Name));
                 historyItem.Add(prodSeries);
 
                 historyItem.Add(new XElement("ProviderLogoUri", ProviderLogoUri));

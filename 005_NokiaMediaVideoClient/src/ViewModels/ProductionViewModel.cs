@@ -290,8 +290,8 @@ namespace Nokia.Media.VideoClient.ViewModels
             if (production != null)
             {
                 // ParseNavigationQueryString must run before this so a disabled flag stops the
-                // series request. A missing series or series id also disables navigation.
-                if (SeriesPageNavigationEnabled && production.ProductionSeries != null && !String.IsNullOrEmpty(production.ProductionSeries.EntityId))
+                // series request. An empty series id also disables navigation.
+                if (SeriesPageNavigationEnabled && production.ProductionSeries.EntityId != String.Empty)
                 {
                     // The loading flag is counted, so a response that arrives at once and lowers
                     // it first still leaves it as it was once the flag is raised here.
@@ -340,7 +340,7 @@ namespace Nokia.Media.VideoClient.ViewModels
 
             // Episodes in a series show the series name; standalone productions show their own
             // name.
-            ProductionTitle = PreLoadedData.ProductionSeries == null || String.IsNullOrEmpty(PreLoadedData.ProductionSeries.EntityId) ? PreLoadedData.Name : PreLoadedData.ProductionSeries.Name;
+            ProductionTitle = String.IsNullOrEmpty(PreLoadedData.ProductionSeries.EntityId) ? PreLoadedData.Name : PreLoadedData.ProductionSeries.Name;
             ProductionInfo = this.GetProductionInfoString(PreLoadedData);
 
             var converter = new LifetimeConverter();

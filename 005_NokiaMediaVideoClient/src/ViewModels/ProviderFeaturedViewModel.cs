@@ -85,10 +85,9 @@ namespace Nokia.Media.VideoClient.ViewModels
         // An empty response leaves the old list and name in place and shows no error.
         if (response != null && response.Entities.Count != 0)
         {
-          // Only the first production list is shown; its provider must not be null, but may
-          // have no name.
+          // Only the first production list is shown; its provider must not be null.
           ProviderFeaturedProductionsList = response.Entities[0].Productions;
-          ProviderName = (response.Entities[0].ProductionListProvider.Name ?? string.Empty).ToUpper();
+          ProviderName = response.Entities[0].ProductionListProvider.Name.ToUpper();
         }
       }
       else

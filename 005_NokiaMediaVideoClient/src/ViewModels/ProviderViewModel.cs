@@ -99,9 +99,9 @@ namespace Nokia.Media.VideoClient.ViewModels
         {
             get
             {
-                // Gives an empty string while no provider, or no provider name, is set, so bindings
-                // never receive null from this property.
-                return Provider != null ? (Provider.Name ?? string.Empty).ToUpper() : string.Empty;
+                // Gives an empty string while no provider is set, so bindings never receive null
+                // from this property.
+                return Provider != null ? Provider.Name.ToUpper() ?? string.Empty : string.Empty;
             }
         }
 

@@ -110,9 +110,9 @@ namespace Nokia.Media.VideoClient.Theme.DataTemplates
             // productions, so both type names lead into the same template choice.
             if (production != null && (production.Type == DataTemplateSelector.ProductionTypeName || production.Type == DataTemplateSelector.FeaturedProductionTypeName))
             {
-                // A missing series (null in the reply) or an empty EntityId marks a production
-                // with no series.
-                if (production.ProductionSeries == null || production.ProductionSeries.EntityId == string.Empty)
+                // Only an empty EntityId marks a production with no series; a series given as null
+                // and a null EntityId both read as empty.
+                if (production.ProductionSeries.EntityId == string.Empty)
                 {
                     return this.SingularProductionTemplate;
                 }
