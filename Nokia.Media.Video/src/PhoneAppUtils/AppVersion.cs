@@ -39,12 +39,12 @@ namespace Nokia.Media.Video.PhoneAppUtils
             fileVersion = fileVersion.Replace(" ", string.Empty);
 
             // parse with version unit
-            string[] strFileVersion = fileVersion.Split('.');
+            string[] versionParts = fileVersion.Split('.');
             bool isValidVersion = true;
 
             // Fewer than two or more than four parts cannot form a Version, e.g. "1" and
             // "1.2.3.4.5" fail.
-            if (strFileVersion.Count() < 2 || strFileVersion.Count() > 4)
+            if (versionParts.Count() < 2 || versionParts.Count() > 4)
             {
                 isValidVersion = false;
             }
@@ -52,13 +52,13 @@ namespace Nokia.Media.Video.PhoneAppUtils
             {
                 // An empty part, as in "1..2" or an empty input, fails ToInt32 and makes the
                 // string invalid.
-                foreach (string _fileVersion in strFileVersion)
+                foreach (string versionPart in versionParts)
                 {
                     try
                     {
                         // tryparse for valid version numbers; a negative one is no version
                         // number either
-                        if (Convert.ToInt32(_fileVersion) < 0)
+                        if (Convert.ToInt32(versionPart) < 0)
                         {
                             isValidVersion = false;
                             break;
