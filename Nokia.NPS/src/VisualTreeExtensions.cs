@@ -52,11 +52,11 @@ namespace Nokia.NPS
         /// Depth-first: each child's subtree is searched before its next sibling, and the first
         /// match wins; null means none.
         /// </summary>
-        public static TChildItem FindVisualChild<TChildItem>(this DependencyObject obj) where TChildItem : DependencyObject
+        public static TChildItem FindVisualChild<TChildItem>(this DependencyObject element) where TChildItem : DependencyObject
         {
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(obj); i++)
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
             {
-                DependencyObject child = VisualTreeHelper.GetChild(obj, i);
+                DependencyObject child = VisualTreeHelper.GetChild(element, i);
 
                 if (child != null && child is TChildItem)
                     return (TChildItem)child;
