@@ -450,10 +450,10 @@ namespace Nokia.NPS.Utils
 
         private bool CheckSocialNetworksAreConfiguredInDevice()
         {
-            var obj = new CRegistryRT();
-            if (obj == null)
+            var registry = new CRegistryRT();
+            if (registry == null)
                 return false;
-            if (obj.CheckLiveIdExists() || obj.CheckFacebookIdExists())
+            if (registry.CheckLiveIdExists() || registry.CheckFacebookIdExists())
                 return true;
             return false;
         }
