@@ -98,10 +98,7 @@ namespace Nokia.Media.Video.MediaApi
             if (onFeaturedProductionDataFetched != null)
             {
                 string path = String.Format(GetProductionQueryResourcePathFormat, productionId);
-                string parameters = string.Empty;
-                // This overwrites the empty initial value, so product requests always carry the
-                // domain parameter.
-                parameters = GetProductionQueryParamsFormat;
+                string parameters = GetProductionQueryParamsFormat;
                 MakeGetRequest(path, parameters,
                     (result, error) => ProductionEntityOpenReadCompleted(result, error, onFeaturedProductionDataFetched));
             }
