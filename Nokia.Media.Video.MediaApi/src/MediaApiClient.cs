@@ -342,10 +342,10 @@ namespace Nokia.Media.Video.MediaApi
         /// placeholders, so queryParameters are dropped. The GET form adds the token and then
         /// "&amp;" plus the parameters.
         /// </summary>
-        private Uri ApiUri(string path, string queryParameters, bool secret)
+        private Uri ApiUri(string path, string queryParameters, bool secure)
         {
             string uriString;
-            if (secret)
+            if (secure)
             {
                 uriString = String.Format(MediaApiRequestUriFormatWithoutToken,
                     apiSettings.SecureUrl,
