@@ -352,9 +352,9 @@ namespace Nokia.Media.VideoClient.ViewModels
 
             // The stored string must parse as a Version, otherwise the constructor throws.
             // Example: stored "1.2" against app version 1.1 gives an update.
-            var updateAvailable = new Version(optionalUpdateSettings.Version);
+            var offeredVersion = new Version(optionalUpdateSettings.Version);
 
-            return updateAvailable > this.version;
+            return offeredVersion > this.version;
         }
 
         public void LoadViewData()

@@ -98,11 +98,11 @@ namespace Nokia.Media.VideoClient.ViewModels
       if (IsCellularNetworkAvailable())
       {
         var isolatedStorageManager = new IsolatedStorageManager();
-        var displayOnlined = false;
+        var displayWarning = false;
 
-        var keyExists = isolatedStorageManager.TryReadSettings<bool>(NotificationsSettingsViewModel.CellularStreamingWarningKeyName, ref displayOnlined);
+        var keyExists = isolatedStorageManager.TryReadSettings<bool>(NotificationsSettingsViewModel.CellularStreamingWarningKeyName, ref displayWarning);
         // A missing key counts as enabled, so the warning appears on first use.
-        if (!keyExists || displayOnlined)
+        if (!keyExists || displayWarning)
         {
           // This dereferences DialogService with no null check, unlike the error dialogs.
           DialogService.ShowDialog(
