@@ -43,11 +43,11 @@ namespace Nokia.Media.VideoClient.Extensions
         {
             // The search starts at the parent, so the element itself is never returned, even when
             // it is a T.
-            DependencyObject obj = VisualTreeHelper.GetParent(element);
-            while (obj != null)
+            DependencyObject ancestor = VisualTreeHelper.GetParent(element);
+            while (ancestor != null)
             {
-                if (obj is T) return obj as T;
-                obj = VisualTreeHelper.GetParent(obj);
+                if (ancestor is T) return ancestor as T;
+                ancestor = VisualTreeHelper.GetParent(ancestor);
             }
             return default(T);
         }

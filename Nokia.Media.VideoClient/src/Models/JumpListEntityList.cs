@@ -95,13 +95,13 @@ namespace Nokia.Media.VideoClient.Models
 
         private void AddCharacterWhenNecessary(char c, List<Group<T>> alphabeticList)
         {
-            string str = c.ToString().ToLower();
+            string letter = c.ToString().ToLower();
 
             // The match ignores case, so a group keyed "A" stops a placeholder "a" from being
             // added.
-            if (!alphabeticList.Any(item => item.Key.ToLower() == str) && !String.IsNullOrEmpty(str))
+            if (!alphabeticList.Any(item => item.Key.ToLower() == letter) && !String.IsNullOrEmpty(letter))
             {
-                alphabeticList.Add(new Group<T>(str, null));
+                alphabeticList.Add(new Group<T>(letter, null));
             }
         }
     }

@@ -74,16 +74,16 @@ namespace Nokia.Media.VideoClient.Models
             }
         }
 
-        private Uri playPausedImage;
+        private Uri playPauseImage;
         public Uri PlayPauseImage
         {
             get
             {
-                return playPausedImage;
+                return playPauseImage;
             }
             private set
             {
-                playPausedImage = value;
+                playPauseImage = value;
                 NotifyPropertyChanged(PlayPauseImageName);
             }
         }

@@ -39,15 +39,15 @@ namespace Nokia.Media.VideoClient.ViewModels
     {
       get
       {
-        var settings = true;
-        var keyExists = this.isolatedStorageManager.TryReadSettings<bool>(CellularStreamingWarningKeyName, ref settings);
+        var warningEnabled = true;
+        var keyExists = this.isolatedStorageManager.TryReadSettings<bool>(CellularStreamingWarningKeyName, ref warningEnabled);
         // A missing key reads as enabled, which matches the default used by ConfirmCellularAccess.
-        if (!keyExists || settings)
+        if (!keyExists || warningEnabled)
         {
           return true;
         }
 
-        return settings;
+        return warningEnabled;
       }
       set
       {

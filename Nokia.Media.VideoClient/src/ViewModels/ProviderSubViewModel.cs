@@ -153,15 +153,15 @@ namespace Nokia.Media.VideoClient.ViewModels
             {
                 // Kept upper-case so the change check below compares normalised text; "news" after
                 // "NEWS" raises no notification.
-                string val = null;
+                string upperCaseTitle = null;
                 if (value != null)
                 {
-                    val = value.ToUpper();
+                    upperCaseTitle = value.ToUpper();
                 }
 
-                if (val != title)
+                if (upperCaseTitle != title)
                 {
-                    this.title = val;
+                    this.title = upperCaseTitle;
                     NotifyPropertyChanged(CategoryTitleName);
                 }
             }
