@@ -357,8 +357,7 @@ namespace Nokia.Media.VideoClient.ViewModels
         {
             if (navigationParameters.ContainsKey(SeriesPageNavigationEnabledName))
             {
-                bool seriesPageNavigationEnabled = Convert.ToBoolean(navigationParameters[SeriesPageNavigationEnabledName]);
-                SeriesPageNavigationEnabled = seriesPageNavigationEnabled;
+                SeriesPageNavigationEnabled = Convert.ToBoolean(navigationParameters[SeriesPageNavigationEnabledName]);
             }
         }
 

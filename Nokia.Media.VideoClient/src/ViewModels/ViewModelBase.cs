@@ -228,13 +228,13 @@ namespace Nokia.Media.VideoClient.ViewModels
           {
             // Sorting changes the list that the Settings property exposes, in place.
             Settings.Sort();
-            var set = string.Empty;
+            var settingList = string.Empty;
             for (int i = 0; i < Settings.Count - 2; i++)
             {
-              set += string.Format("\"{0}\", ", Settings[i]);
+              settingList += string.Format("\"{0}\", ", Settings[i]);
             }
-            set += string.Format("\"{0}\" and \"{1}\"", Settings[Settings.Count - 2], Settings[Settings.Count - 1]);
-            result = string.Format("Settings {0} of section \"{1}\" are invalid", set, Section);
+            settingList += string.Format("\"{0}\" and \"{1}\"", Settings[Settings.Count - 2], Settings[Settings.Count - 1]);
+            result = string.Format("Settings {0} of section \"{1}\" are invalid", settingList, Section);
           }
           return result;
         }
