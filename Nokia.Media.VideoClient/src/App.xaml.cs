@@ -243,12 +243,12 @@ namespace Nokia.Media.VideoClient
             // The stored usage-data choice (true: collection on, as the usage-data page writes it)
             // defaults to on when it is missing, which leaves logging on and anonymous mode off.
             IsolatedStorageManager isolatedStorageManager = new IsolatedStorageManager();
-            bool YcsOrNps = true;
-            isolatedStorageManager.TryReadSettings(UsageDataStatusKey, ref YcsOrNps);
+            bool usageDataCollectionEnabled = true;
+            isolatedStorageManager.TryReadSettings(UsageDataStatusKey, ref usageDataCollectionEnabled);
 
             // This runs before the analytics session starts in Application_Launching.
-            TvvAnalyticsInstance.AnonymousMode = !YcsOrNps;
-            TvvAnalyticsInstance.LoggingEnabled = YcsOrNps;
+            TvvAnalyticsInstance.AnonymousMode = !usageDataCollectionEnabled;
+            TvvAnalyticsInstance.LoggingEnabled = usageDataCollectionEnabled;
 
             // Create the frame but don't set it as RootVisual yet; this allows the splash
             // screen to remain active until the application is ready to render.
