@@ -62,9 +62,9 @@ namespace Nokia.Media.VideoClient
         }
 
 
-        private static bool IsStartedFromMusicAndVideos(string tempUri)
+        private static bool IsStartedFromMusicAndVideos(string uri)
         {
-            return tempUri.Contains("PlayHistoryItemName");
+            return uri.Contains("PlayHistoryItemName");
         }
         private Dictionary<string, string> ParseUri(Uri uri)
         {
