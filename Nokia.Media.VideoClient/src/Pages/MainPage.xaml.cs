@@ -414,8 +414,8 @@ namespace Nokia.Media.VideoClient.Pages
                 MainPanorama.DefaultItem = State.Count > 0 ?
                     MainPanorama.Items[SelectedIndex] :                             //User has been browsed MainPage -> Open selected tab on MainPage when user opens MainPage
                     !ViewModel.FirstWatchedProductionHistoryItemAvailable ?         //Go to territory featured page if no history items to show, otherwise show history items
-                        (object)TerritoryFeaturedProductionsPanoramaItem :
-                        (object)LastWatchedPanoramaItem;
+                        TerritoryFeaturedProductionsPanoramaItem :
+                        LastWatchedPanoramaItem;
 
                 //Set proper visibility for application bar for current main panorama item opened
                 ApplicationBar.IsVisible = (MainPanorama.DefaultItem == TerritoryFeaturedProductionsPanoramaItem ||
