@@ -105,18 +105,18 @@ namespace Nokia.Media.VideoClient.Pages
 
     private void ProductionsListSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-      var frontPageData = sender as ListBox;
+      var productionsList = sender as ListBox;
       
-      if(frontPageData == null)
+      if(productionsList == null)
       {
         throw new NullReferenceException("ProviderSubPage -> Productions Selected ListBox null");
       }
 
       // Resetting SelectedIndex to -1 below raises this handler again; the -1 check stops that
       // second call from doing anything.
-      if(frontPageData.SelectedIndex != -1)
+      if(productionsList.SelectedIndex != -1)
       {
-        var productionEntity = frontPageData.SelectedItem as ProductionEntity;
+        var productionEntity = productionsList.SelectedItem as ProductionEntity;
         if(productionEntity != null && productionEntity.IsExpired == false)
         {
           if(this.productionThumbnailSelected)
@@ -147,7 +147,7 @@ namespace Nokia.Media.VideoClient.Pages
 
         // Clearing the selection lets the same item be tapped again when the user comes back to
         // this page.
-        frontPageData.SelectedIndex = -1;
+        productionsList.SelectedIndex = -1;
       }
     }
 
