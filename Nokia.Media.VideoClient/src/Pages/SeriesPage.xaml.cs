@@ -90,12 +90,9 @@ namespace Nokia.Media.VideoClient.Pages
                         Logger.WriteToLogger("Series view Productions list-> Selected for playing: " +
                                     pe.EntityId + ", " + pe.Name);
 
-                        TvvAnalytics analytics = GetAnalytics();
-                        analytics.MediaOpenSourceScreen = "seriesScreen";
+                        GetAnalytics().MediaOpenSourceScreen = "seriesScreen";
                         
-                        ViewModelBase viewModelBase = ViewModel as ViewModelBase;
-
-                        VideoPlayerPageBase.OpenPlayerPage(pe, viewModelBase);
+                        VideoPlayerPageBase.OpenPlayerPage(pe, ViewModel);
                     }
                     else
                     {
