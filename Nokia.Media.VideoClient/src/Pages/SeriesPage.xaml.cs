@@ -182,15 +182,13 @@ namespace Nokia.Media.VideoClient.Pages
 
                 if(queryString.ContainsKey(SelectedPivotItemParameter))
                 {
-                    string selectedSeriesPage = queryString[SelectedPivotItemParameter];
+                    string pivotItemName = queryString[SelectedPivotItemParameter];
 
-                    if (selectedSeriesPage == SeriesProductionsPivotItemName)
+                    if (pivotItemName == SeriesProductionsPivotItemName)
                     {
                         // The index is looked up rather than hard-coded, so reordering the pivot
                         // items in XAML does not break this.
-                        int index = this.SeriesPivotControl.Items.IndexOf(this.SeriesProductionsPivotItem);
-                        
-                        this.SelectedIndex = index;
+                        this.SelectedIndex = this.SeriesPivotControl.Items.IndexOf(this.SeriesProductionsPivotItem);
                         this.SeriesPivotControl.SelectedIndex = this.SelectedIndex;
                     }
                 }
