@@ -425,13 +425,13 @@ namespace Nokia.Media.VideoClient.Controls
         /// </summary>
         protected void PlayerSliderMouseLeave(object sender, MouseEventArgs e)
         {
-            var newVideoPosition = new Point(0, 0);
+            var sliderPosition = new Point(0, 0);
             try
             {
                 // TransformToVisual throws ArgumentException when the slider is not in the visual
                 // tree; the position then stays at the origin.
-                var temp = PlayerSlider.TransformToVisual(Application.Current.RootVisual as FrameworkElement);
-                newVideoPosition = temp.Transform(new Point(0, 0));
+                var sliderTransform = PlayerSlider.TransformToVisual(Application.Current.RootVisual as FrameworkElement);
+                sliderPosition = sliderTransform.Transform(new Point(0, 0));
             }
             catch (ArgumentException)
             {
@@ -439,7 +439,7 @@ namespace Nokia.Media.VideoClient.Controls
 
             // The slider's vertical position is compared to the host content width; only when it
             // is not greater is the drag turned into a seek.
-            if ((newVideoPosition.Y) <= Application.Current.Host.Content.ActualWidth)
+            if ((sliderPosition.Y) <= Application.Current.Host.Content.ActualWidth)
             {
                 UpdatePositionAbsolute(PlayerSlider.Value * Model.ProductionDuration);
             }
